@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using PhishingReporter.Dto;
+using PhishingReporter.Helper;
+using PhishingReporter.Logging;
+using PhishingReporter.Services.EnterpriseVault;
+using PhishingReporter.Services.Investigation.Dto;
+namespace PhishingReporter.Modules.Action
+{
+    /// <summary>
+    /// Applies delete actions from the investigation backend; each action yields exactly one status
+    /// entry.
+    /// </summary>
+    public class DeleteAction
+    {
+        private readonly EnterpriseVaultService _enterpriseVaultService;
+
+        /// <summary>
+        /// Default costructor
+        /// </summary>
+        public DeleteAction()
+        {
+            // Archive settings are read once, when the instance is created.
+            _enterpriseVaultService = new EnterpriseVaultService(EnterpriseVaultService.GetDefaultSettings());
+        }
+
+        /// <summary>
+        /// Process delete actions
+        /// </summary>
+        /// <param name="actions">List of delete action list dto</param>
+        /// <returns>List of the Update action status dto for delete action result</returns>
+        public List<UpdateActionStatus> Process(List<DeleteActionDto> actions)
+        {
+            var namespace_ = AddinModule.CurrentInstance.OutlookApp.Session;
+            var actionStatusList = new List<UpdateActionStatus>();
+            
+            try
+            {
+                foreach (var action in actions)
+                {
+                    try
+                    {
+                        var item = namespace_.GetItemFromID(action.EmailId);
+
+                        if (item == null)
+                        {
+                            actionStatusList.Add(new UpdateActionStatus
+                            {
+                                MailId = action.EmailId,
+                                InvestigationId = action.InvestigationId,
+                                Status = ActionStatus.ItemNotFound
+                            });
+                            continue;
+                        }
+
+                        var mailItem = item as Microsoft.Office.Interop.Outlook.MailItem;
+                        if (mailItem == null)
+                        {
+                            actionStatusList.Add(new UpdateActionStatus
+                            {
+                                MailId = action.EmailId,
+                                InvestigationId = action.InvestigationId,
+                                Status = ActionStatus.ItemNotFound
+                            });
+                            continue;
+                        }
+
+                        if (action.IsPermanentDelete)
+                        {
+                            try
+                            {
+                                try
+                                {
+                                    // The archive copy is hard-deleted first, while mailItem still
+                                    // refers to the original item.
+                                    if (_enterpriseVaultService.IsEnterpriseVaultEnabled() &&
+                                        _enterpriseVaultService.IsMailStoredOnEnterpriseVault(mailItem))
+                                        _enterpriseVaultService.HardDeleteEnterpriseVaultMail(mailItem);
+                                    try
+                                    {
+                                        Microsoft.Office.Interop.Outlook.MailItem newMailItem = mailItem.Move(AddinModule.CurrentInstance.OutlookApp
+                                            .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
+                                                .OlDefaultFolders.olFolderDeletedItems));
+                                        // Assumes the last item in Deleted Items is the one just
+                                        // moved; the item at that index is deleted whether or not
+                                        // it is the moved mail.
+                                        var itemCount = AddinModule.CurrentInstance.OutlookApp
+                                            .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
+                                                .OlDefaultFolders.olFolderDeletedItems).Items.Count;
+                                        AddinModule.CurrentInstance.OutlookApp
+                                            .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
+                                                .OlDefaultFolders.olFolderDeletedItems).Items[itemCount].Delete();
+                                    }
+                                    catch
+                                    {
+                                        // If the move or the delete by index throws, the original
+                                        // item is deleted instead, which only moves it to Deleted
+                                        // Items.
+                                        mailItem.Delete();
+                                    }
+                                }
+                                catch (Exception innerException)
+                                {
+                                    // Errors are only logged, so a permanent delete is reported as
+                                    // Completed even when nothing was removed.
+                                    Logger.LogError(
+                                        "IsPermanentDelete inner - InvestigationId : " + action.InvestigationId +
+                                        " EmailId : " + action.EmailId, innerException);
+                                }
+                            }
+                            catch (Exception ex)
+                            {
+                                Logger.LogError(
+                                    "IsPermanentDelete outer - InvestigationId : " + action.InvestigationId +
+                                    " EmailId : " + action.EmailId, ex);
+                            }
+                            
+                            actionStatusList.Add(new UpdateActionStatus
+                            {
+                                MailId = action.EmailId,
+                                InvestigationId = action.InvestigationId,
+                                Status = ActionStatus.Completed
+                            });
+                        }
+                        else
+                        {
+                            // Stays empty when the move fails, so the backend receives an empty
+                            // NewEmailId in that case.
+                            var movedListId = string.Empty;
+                            try
+                            {
+                                if (_enterpriseVaultService.IsEnterpriseVaultEnabled() &&
+                                    _enterpriseVaultService.IsMailStoredOnEnterpriseVault(mailItem))
+                                    _enterpriseVaultService.SoftDeleteEnterpriseVaultMail(mailItem);
+
+                                // Moving changes the entry ID, so the new one is returned and lets
+                                // the backend find the mail later.
+                                var movedMailItem = mailItem.Move(AddinModule.CurrentInstance.OutlookApp
+                                    .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
+                                        .OlDefaultFolders.olFolderDeletedItems)) as Microsoft.Office.Interop.Outlook.MailItem;
+                                // A null from the cast throws here, and the handler below logs it
+                                // while keeping the empty ID.
+                                movedListId = movedMailItem.EntryID;
+                            }
+                            catch (Exception e)
+                            {
+                                Logger.LogError(
+                                    "IsPermanentDelete false inner - InvestigationId : " + action.InvestigationId +
+                                    " EmailId : " + action.EmailId, e);
+                            }
+
+                            actionStatusList.Add(new UpdateActionStatus
+                            {
+                                MailId = action.EmailId,
+                                InvestigationId = action.InvestigationId,
+                                Status = ActionStatus.Completed,
+                                NewEmailId = movedListId
+                            });
+
+                            if (mailItem != null)
+                                ComHelper.ReleaseComObject(mailItem);
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        // Errors raised before the delete logic, such as an unknown entry ID, give
+                        // CompletedWithError with the exception message.
+                        actionStatusList.Add(new UpdateActionStatus
+                        {
+                            MailId = action.EmailId,
+                            InvestigationId = action.InvestigationId,
+                            Status = ActionStatus.CompletedWithError,
+                            ErrorMsg = ex.Message
+                        });
+                        Logger.LogError(
+                            "IsPermanentDelete false outer - InvestigationId : " + action.InvestigationId +
+                            " EmailId : " + action.EmailId, ex);
+                    }
+                }
+
+                return actionStatusList;
+            }
+            finally
+            {
+                if (namespace_ != null)
+                    ComHelper.ReleaseComObject(namespace_);
+            }
+        }
+    }
+}

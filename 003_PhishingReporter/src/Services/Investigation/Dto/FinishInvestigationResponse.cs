@@ -1,0 +1,11 @@
+using PhishingReporter.Http;
+
+namespace PhishingReporter.Services.Investigation.Dto
+{
+    /// <summary>
+    /// No fields beyond the shared base response.
+    /// </summary>
+    public class FinishInvestigationResponse : BaseResponse
+    {
+    }
+}
