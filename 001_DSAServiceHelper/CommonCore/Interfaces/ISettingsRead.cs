@@ -1,0 +1,7 @@
+namespace Intel.DSA.CommonCore.Interfaces
+{
+    public interface ISettingsRead
+    {
+        string GetDsaLocalLogDirectory();
+    }
+}
