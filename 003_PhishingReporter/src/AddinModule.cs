@@ -541,6 +541,11 @@ namespace PhishingReporter
 			this.btnInspectorMessageTab.Ribbons = AddinExpress.MSO.ADXRibbons.msrOutlookMailRead;
 			this.btnInspectorMessageTab.Size = AddinExpress.MSO.ADXRibbonXControlSize.Large;
 			// 
+			// adxKeyboardShortcut
+			// 
+			this.adxKeyboardShortcut.ShortcutText = "Ctrl+Shift+F9";
+			this.adxKeyboardShortcut.Action += new AddinExpress.MSO.ADXAction_EventHandler(this.adxKeyboardShortcut_Action);
+			// 
 			// AddinModule
 			// 
 			this.AddinName = "PhishingReporterAddIn";

@@ -19,6 +19,15 @@ namespace PhishingReporter.Extensions
             return Regex.Match(value, @"^[^@\s]+@[^@\s]+\.[^@\s]+$", RegexOptions.IgnoreCase).Success;
         }
 
+        /// <summary>
+        /// True for a whole number above zero: a setting's text such as "5", or a number such as a
+        /// filter's size. Null, blank or other text gives false.
+        /// </summary>
+        public static bool IsNumericAndGreaterThenZero(this object value)
+        {
+            return long.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out long number) && number > 0;
+        }
+
         public static bool IsNullOrWhitespace(this string value)
         {
             // Whitespace-only counts as empty. Trim covers all Unicode white space.

@@ -26,7 +26,7 @@ namespace PhishingReporter.Helper
         /// <summary>
         /// A null array is a no-op, and null entries are skipped by the single-object release.
         /// </summary>
-        public static void ReleaseComObjects(object[] comObjectList)
+        public static void ReleaseComObjects(params object[] comObjectList)
         {
             if (comObjectList == null)
             {

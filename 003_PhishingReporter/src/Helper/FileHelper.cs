@@ -56,9 +56,23 @@ namespace PhishingReporter.Helper
                     }
                 }
 
-                // Any matching Deny overrides all Allow rules. Any error, including a missing
+                // Any matching Deny overrides all Allow rules. Any other error, including a missing
                 // folder, is logged and reported as no permission.
                 return allow && !deny;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Without Windows ACLs (Mono) the permission is tested by opening the file for
+                // writing.
+                try
+                {
+                    using (File.Open(path, FileMode.OpenOrCreate, FileAccess.Write, FileShare.ReadWrite)) { }
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
             }
             catch (Exception e)
             {

@@ -38,17 +38,25 @@ namespace PhishingReporter.Helper
 
         public static string GetOsAccountSid()
         {
-            WindowsIdentity currentWindowsIdentity = WindowsIdentity.GetCurrent();
-
-            // Returns null for non-account SIDs such as well-known system identities.
-            if (!currentWindowsIdentity.User.IsAccountSid())
+            try
             {
-                return null;
-            }
+                WindowsIdentity currentWindowsIdentity = WindowsIdentity.GetCurrent();
 
-            // Returns the domain part of the SID, without the user's relative identifier, so all
-            // accounts in one domain share it.
-            return currentWindowsIdentity.User.AccountDomainSid.Value;
+                // Returns null for non-account SIDs such as well-known system identities.
+                if (!currentWindowsIdentity.User.IsAccountSid())
+                {
+                    return null;
+                }
+
+                // Returns the domain part of the SID, without the user's relative identifier, so all
+                // accounts in one domain share it.
+                return currentWindowsIdentity.User.AccountDomainSid.Value;
+            }
+            catch (Exception e)
+            {
+                Logging.Logger.LogDebug("GetOsAccountSid : " + e.ToString());
+                return string.Empty;
+            }
         }
     }
 }

@@ -196,7 +196,7 @@ namespace PhishingReporter.Modules.EmailNotifier
 
                 // "{subject}" in the configured subject is replaced, ignoring case, by the
                 // reported mail's subject.
-                var emailSubject = AppSettings.Subject.Replace("{subject}", email.Subject, StringComparison.InvariantCultureIgnoreCase);
+                var emailSubject = StringExtensions.Replace(AppSettings.Subject, "{subject}", email.Subject, StringComparison.InvariantCultureIgnoreCase);
                 // This pattern keeps ':', unlike the one used for the attachment name below.
                 emailSubject = Regex.Replace(emailSubject, "[/\\\\*?\\\"<>|]", " ", RegexOptions.Multiline);
                 // If no account matches, the information mail goes out through Outlook's default

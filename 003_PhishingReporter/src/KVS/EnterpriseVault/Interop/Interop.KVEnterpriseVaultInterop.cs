@@ -106,7 +106,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// match the library member it binds to.
     /// </summary>
     [ComImport()]
-    [TypeIdentifier()]
     [Guid("0006304B-0000-0000-C000-000000000046")]
     public interface AddressEntry {
         
@@ -157,7 +156,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// compile.
     /// </summary>
     [ComImport()]
-    [TypeIdentifier()]
     [Guid("00063007-0000-0000-C000-000000000046")]
     public interface Attachment {
         
@@ -197,7 +195,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// enumerator.
     /// </summary>
     [ComImport()]
-    [TypeIdentifier()]
     [Guid("0006303C-0000-0000-C000-000000000046")]
     public interface Attachments : IEnumerable {
         
@@ -239,7 +236,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// same DispId.
     /// </summary>
     [ComImport()]
-    [TypeIdentifier()]
     [Guid("00063006-0000-0000-C000-000000000046")]
     public interface MAPIFolder {
         
@@ -320,7 +316,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// Values 2 and 3 are not members. Keep the gap rather than renumbering, because these numbers
     /// are the library's constants.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlAttachmentType")]
     public enum OlAttachmentType {
         
         olByValue = 1,
@@ -336,7 +331,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// Contiguous from 0 (none) to 25. The numbers, not the names, are what COM stores, so none may
     /// change.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlCategoryColor")]
     public enum OlCategoryColor {
         olCategoryColorNone = 0,
         
@@ -396,7 +390,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// named members rather than ranges: "&gt;= olNotExchange" would also match
     /// olAdditionalExchangeMailbox (4).
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlExchangeStoreType")]
     public enum OlExchangeStoreType {
         
         olPrimaryExchangeMailbox = 0,
@@ -414,7 +407,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// Values jump from 7 to 11. They are passed to COM as these exact integers, so they must not
     /// be compacted.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlItemType")]
     public enum OlItemType {
 
         olMailItem = 0,
@@ -441,7 +433,6 @@ namespace Microsoft.Office.Interop.Outlook {
     /// <summary>
     /// olMSG (3) and olMSGUnicode (9) are separate formats with separate values.
     /// </summary>
-    [TypeIdentifier("00062fff-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Outlook.OlSaveAsType")]
     public enum OlSaveAsType {
         
         olTXT = 0,
@@ -467,7 +458,6 @@ namespace Microsoft.Office.Interop.Outlook {
         olMHTML = 10,
     }
 
-    [TypeIdentifier()]
     [ComImport()]
     [Guid("00063045-0000-0000-C000-000000000046")]
     public interface Recipient {
@@ -537,7 +527,6 @@ namespace Microsoft.Office.Interop.Outlook {
     }
 
     [ComImport()]
-    [TypeIdentifier()]
     [Guid("00063087-0000-0000-C000-000000000046")]
     public interface Selection : IEnumerable {
         
@@ -566,7 +555,6 @@ namespace Microsoft.Office.Interop.Outlook {
     }
 
     [Guid("00063001-0000-0000-C000-000000000046")]
-    [TypeIdentifier()]
     [ComImport()]
     public interface _Application {
         /// <summary>

@@ -1,0 +1,18 @@
+// Stand-in for WPF's System.Windows.MessageBoxResult and MessageBoxImage, which the dialog library's signatures carry.
+namespace System.Windows
+{
+	public enum MessageBoxResult
+	{
+		None = 0,
+		OK = 1,
+		Yes = 6,
+		No = 7
+	}
+
+	public enum MessageBoxImage
+	{
+		None = 0,
+		Question = 32,
+		Asterisk = 64
+	}
+}
