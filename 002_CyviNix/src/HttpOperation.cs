@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using CyviNix.Extensions;
 using CyviNix.Helper;
 using Newtonsoft.Json;
+using PhishingReporter.Extensions;
 
 namespace CyviNix
 {

@@ -3,6 +3,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using NLog;
+using PhishingReporter.Logging;
 
 namespace CyviNix
 {

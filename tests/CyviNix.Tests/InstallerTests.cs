@@ -1,0 +1,45 @@
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace CyviNix.Tests
+{
+    public class InstallerTests
+    {
+        private static string Run(ProcessStartInfo start)
+        {
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEnd() + process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, output);
+                return output;
+            }
+        }
+
+        [Fact]
+        public void InstallRegistersAndStartsTheServiceAndUninstallRemovesIt()
+        {
+            using (var m = new Machine())
+            {
+                var installUtil = Path.Combine(Machine.Built("stubs/InstallUtil"), "InstallUtil.exe");
+                var exe = Path.Combine(m.Install, "CyviNix.exe");
+                var record = Path.Combine(m.Services, "CyviNix.service");
+
+                Run(m.Start(installUtil, "CyviNix.exe", m.Install));
+
+                Assert.True(Machine.WaitFor(() => File.Exists(record) && File.ReadAllText(record).Contains("pid=")), "service not started");
+                var lines = File.ReadAllLines(record);
+                Assert.Equal(new[] { "name=CyviNix", "binPath=\"" + exe + "\"", "displayName=Phishing Reporter Diagnostic Service", "start=auto" }, lines.Take(4));
+                var proc = "/proc/" + lines.Single(l => l.StartsWith("pid=")).Substring(4);
+                Assert.True(Machine.WaitFor(() => m.Requests("POST_diagnostic").Length == 1), "no startup pass");
+
+                var output = Run(m.Start(installUtil, "/u \"" + exe + "\"", m.Root));
+
+                Assert.True(Machine.WaitFor(() => !File.Exists(record) && !Directory.Exists(proc) && !Directory.EnumerateFileSystemEntries(m.Install).Any(), 30),
+                    output + string.Join(",", Directory.EnumerateFileSystemEntries(m.Root, "*", SearchOption.AllDirectories).Where(f => !f.Contains("data"))));
+            }
+        }
+    }
+}
