@@ -24,8 +24,6 @@ namespace AddinExpress.MSO
 	/// <summary>The control Office hands to a ribbon callback.</summary>
 	public interface IRibbonControl
 	{
-		string Id { get; }
-		object Context { get; }
 	}
 
 	public abstract class ADXRibbonControl : Component
@@ -67,15 +65,11 @@ namespace AddinExpress.MSO
 		public Image Glyph { get; set; }
 		public ADXRibbonXControlSize Size { get; set; }
 
-		/// <summary>The window the click came from (explorer or inspector); set by Click.</summary>
-		public object Context { get; private set; }
-
 		public event ADXRibbonOnAction_EventHandler OnClick;
 
-		/// <summary>Host side: clicks the button in the given window.</summary>
-		public void Click(object context = null)
+		/// <summary>Host side: clicks the button.</summary>
+		public void Click()
 		{
-			Context = context;
 			OnClick?.Invoke(this, this, false);
 		}
 	}

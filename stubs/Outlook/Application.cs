@@ -158,21 +158,6 @@ namespace Outlook
 		#endregion
 
 		#region Commands
-		public void Click(string button)
-		{
-			Execute("click " + button);
-		}
-
-		public void PressShortcut(string keys)
-		{
-			Execute("key " + keys);
-		}
-
-		public void Quit()
-		{
-			Execute("quit");
-		}
-
 		public string EntryId(string itemPath)
 		{
 			return Mailbox.EntryIdOf(Mailbox.Resolve(itemPath) ?? throw new FileNotFoundException("No item " + itemPath));
@@ -292,7 +277,7 @@ namespace Outlook
 				return;
 			}
 			Out.WriteLine("Clicked \"" + found.Item3.Caption + "\" [" + found.Item3.Id + "] in the " + (inInspector ? "inspector" : "explorer"));
-			found.Item3.Click(inInspector ? (object)_inspector : _explorer);
+			found.Item3.Click();
 		}
 
 		private void PrintFolder(Folder folder, string indent)

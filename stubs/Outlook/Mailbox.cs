@@ -185,7 +185,6 @@ namespace Outlook
 		private static readonly Dictionary<Ol.OlDefaultFolders, string> DefaultFolders = new Dictionary<Ol.OlDefaultFolders, string>
 		{
 			{ Ol.OlDefaultFolders.olFolderDeletedItems, "Deleted Items" },
-			{ Ol.OlDefaultFolders.olFolderOutbox, "Outbox" },
 			{ Ol.OlDefaultFolders.olFolderSentMail, "Sent Items" },
 			{ Ol.OlDefaultFolders.olFolderInbox, "Inbox" },
 			{ Ol.OlDefaultFolders.olFolderDrafts, "Drafts" },

@@ -3,7 +3,6 @@ namespace System.Windows
 {
 	public enum MessageBoxResult
 	{
-		None = 0,
 		OK = 1,
 		Yes = 6,
 		No = 7
@@ -11,7 +10,6 @@ namespace System.Windows
 
 	public enum MessageBoxImage
 	{
-		None = 0,
 		Question = 32,
 		Asterisk = 64
 	}

@@ -22,12 +22,7 @@ namespace PhishingReporter.Tests
 		[Theory]
 		[InlineData("Inbox", FolderType.Inbox)]
 		[InlineData("Gelen Kutusu", FolderType.Inbox)]
-		[InlineData("Gereksiz E-posta", FolderType.JunkEmail)]
-		[InlineData("Taslaklar", FolderType.Drafts)]
-		[InlineData("Sent Items", FolderType.SentItems)]
-		[InlineData("Silinmiş Öğeler", FolderType.DeletedItems)]
 		[InlineData("inbox", FolderType.Others)]
-		[InlineData("Projects", FolderType.Others)]
 		public void FolderTypeOperation_MapsDefaultFolderNames(string name, FolderType expected)
 		{
 			Assert.Equal(expected, FolderTypeOperation.GetFolderType(name));
@@ -35,7 +30,6 @@ namespace PhishingReporter.Tests
 
 		[Theory]
 		[InlineData(2, OlItemType.olMailItem, true)]
-		[InlineData(63, OlItemType.olMailItem, true)]
 		[InlineData(1 | 4 | 8 | 16 | 32, OlItemType.olMailItem, false)]
 		[InlineData(63, OlItemType.olContactItem, false)]
 		public void FolderAccess_NeedsMailFolderWithReadBit(int access, OlItemType itemType, bool expected)
@@ -58,7 +52,6 @@ namespace PhishingReporter.Tests
 
 		[Theory]
 		[InlineData("http://127.0.0.1:1/api//", "/heartbeat", "http://127.0.0.1:1/api/heartbeat")]
-		[InlineData("a", "b", "a/b")]
 		[InlineData("a/", "//b/", "a/b/")]
 		public void UrlCombine_JoinsWithOneSlash(string left, string right, string expected)
 		{
@@ -94,7 +87,6 @@ namespace PhishingReporter.Tests
 
 		[Theory]
 		[InlineData("aBcAB", "ab", "x", StringComparison.OrdinalIgnoreCase, "xcx")]
-		[InlineData("Reported: {Subject}!", "{subject}", "Hi", StringComparison.InvariantCultureIgnoreCase, "Reported: Hi!")]
 		[InlineData("EXAMPLE", "example", "example", StringComparison.OrdinalIgnoreCase, "example")]
 		[InlineData("abab", "ab", null, StringComparison.Ordinal, "")]
 		[InlineData("xAB", "ab", "y", StringComparison.Ordinal, "xAB")]

@@ -627,21 +627,9 @@ namespace Microsoft.Office.Interop.Outlook {
 
         olFolderDeletedItems = 3,
 
-        olFolderOutbox = 4,
-
         olFolderSentMail = 5,
 
         olFolderInbox = 6,
-
-        olFolderCalendar = 9,
-
-        olFolderContacts = 10,
-
-        olFolderJournal = 11,
-
-        olFolderNotes = 12,
-
-        olFolderTasks = 13,
 
         olFolderDrafts = 16,
 
@@ -649,31 +637,17 @@ namespace Microsoft.Office.Interop.Outlook {
     }
 
     /// <summary>
-    /// Kind of an AddressEntry. Exchange kinds run 0 to 5; the others jump in tens.
+    /// Kind of an AddressEntry; the numbers are the library's constants.
     /// </summary>
     public enum OlAddressEntryUserType {
 
         olExchangeUserAddressEntry = 0,
 
-        olExchangeDistributionListAddressEntry = 1,
-
-        olExchangePublicFolderAddressEntry = 2,
-
-        olExchangeAgentAddressEntry = 3,
-
-        olExchangeOrganizationAddressEntry = 4,
-
         olExchangeRemoteUserAddressEntry = 5,
 
         olOutlookContactAddressEntry = 10,
 
-        olOutlookDistributionListAddressEntry = 11,
-
-        olLdapAddressEntry = 20,
-
         olSmtpAddressEntry = 30,
-
-        olOtherAddressEntry = 40,
     }
 }
 #pragma warning restore 1591
