@@ -126,7 +126,9 @@ namespace ReporterServer
                 else if ((method == "POST" && (route == "diagnostic" || Regex.IsMatch(route, "^investigations/[^/]+/(user|result)$"))) ||
                          (method == "PUT" && Regex.IsMatch(route, "^investigations/(actions-(warning|delete|delete-and-notify)|[^/]+/progress)$")))
                 {
-                    answer = Json("SUCCESS");
+                    var readable = Readable(route, body);
+                    code = readable ? 200 : 400;
+                    answer = readable ? Json("SUCCESS") : Json("ERROR", "The body is not the JSON object " + route + " takes");
                 }
                 else
                 {
@@ -261,6 +263,22 @@ namespace ReporterServer
                 investigation[status?.Name ?? "status"] = "Finished";
                 File.WriteAllText(file, queue.ToString(Formatting.Indented));
             }
+        }
+
+        /// <summary>
+        /// The body must be a JSON object (else Parse throws): an investigation's own route names
+        /// its investigationId, and the action-status puts carry their items.
+        /// </summary>
+        private static bool Readable(string route, byte[] body)
+        {
+            var json = Parse(Encoding.UTF8.GetString(body));
+            var parts = route.Split('/');
+            if (parts.Length == 3)
+            {
+                return (string)json.GetValue("investigationId", StringComparison.OrdinalIgnoreCase) == parts[1];
+            }
+
+            return !route.StartsWith("investigations/actions-") || json.GetValue("items", StringComparison.OrdinalIgnoreCase) is JArray;
         }
 
         private string QueueFile(string email)

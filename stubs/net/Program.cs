@@ -59,7 +59,8 @@ namespace NetCommand
                     return 2;
                 }
 
-                var startInfo = new ProcessStartInfo("/bin/sh")
+                // bash, not sh: a service gets the whole environment, ProgramFiles(x86) included.
+                var startInfo = new ProcessStartInfo("/bin/bash")
                 {
                     Arguments = "-c 'mono \"$0\" >>\"$1\" 2>&1 </dev/null & echo $!' \"" + binPath + "\" \"" + Path.Combine(folder, name + ".out") + "\"",
                     UseShellExecute = false,

@@ -34,6 +34,9 @@ namespace CyviNix.Tests
                 Assert.Equal(new[] { "name=CyviNix", "binPath=\"" + exe + "\"", "displayName=Phishing Reporter Diagnostic Service", "start=auto" }, lines.Take(4));
                 var proc = "/proc/" + lines.Single(l => l.StartsWith("pid=")).Substring(4);
                 Assert.True(Machine.WaitFor(() => m.Requests("POST_diagnostic").Length == 1), "no startup pass");
+                var addIn = m.Posted()["AddInInformation"];
+                Assert.Equal("True|" + FileVersionInfo.GetVersionInfo(m.AddInDll).FileVersion, addIn["IsAddInInstalled"] + "|" + addIn["AddInVersion"]);
+                Assert.True(Machine.WaitFor(() => m.Value(Machine.AddinKey, "LoadBehavior") == "3"), "add-in not re-enabled");
 
                 var output = Run(m.Start(installUtil, "/u \"" + exe + "\"", m.Root));
 
