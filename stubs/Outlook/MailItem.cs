@@ -228,6 +228,7 @@ namespace Outlook
 				if (_changed || !File.Exists(FilePath))
 				{
 					var temp = FilePath + ".tmp";
+					var arrived = !File.Exists(FilePath);
 					Message.WriteTo(temp);
 					if (File.Exists(FilePath))
 					{
@@ -236,6 +237,8 @@ namespace Outlook
 						_mailbox.Application.Log("Saved " + _mailbox.Relative(FilePath) + (Categories == null ? "" : " (categories: " + Categories + ")"));
 					}
 					File.Move(temp, FilePath);
+					if (arrived)
+						Mailbox.Arrived(FilePath);
 					_changed = false;
 				}
 			}
@@ -263,6 +266,7 @@ namespace Outlook
 				var loaded = Message; // read now, so this (now stale) object still shows the mail as it was
 				File.Move(FilePath, target);
 				File.SetLastWriteTimeUtc(target, DateTime.UtcNow);
+				Mailbox.Arrived(target);
 				_mailbox.Application.Log("Moved " + _mailbox.Relative(FilePath) + " -> " + _mailbox.Relative(target));
 				return new MailItem(_mailbox, target);
 			}

@@ -51,10 +51,20 @@ namespace Outlook
 			}
 		}
 
-		/// <summary>In the order they came into the folder (the file's time to the second, a move sets it), then by name.</summary>
+		/// <summary>In the order they came into the folder: the items that the folder's ".order" file records (a move,
+		/// a new save or a send adds the name there) after the others, which go by file time to the second, then by name.</summary>
 		public IEnumerable<string> ItemFiles(string dir)
 		{
-			return Directory.GetFiles(dir).Where(IsItemFile).OrderBy(f => File.GetLastWriteTimeUtc(f).Ticks / TimeSpan.TicksPerSecond).ThenBy(f => f, StringComparer.Ordinal);
+			var order = Path.Combine(dir, ".order");
+			var arrivals = File.Exists(order) ? File.ReadAllLines(order).ToList() : new List<string>();
+			return Directory.GetFiles(dir).Where(IsItemFile).OrderBy(f => arrivals.LastIndexOf(Path.GetFileName(f)))
+				.ThenBy(f => File.GetLastWriteTimeUtc(f).Ticks / TimeSpan.TicksPerSecond).ThenBy(f => f, StringComparer.Ordinal);
+		}
+
+		/// <summary>Records that the item has just come into its folder, so it comes after every item there.</summary>
+		public static void Arrived(string file)
+		{
+			File.AppendAllText(Path.Combine(Path.GetDirectoryName(file), ".order"), Path.GetFileName(file) + "\n");
 		}
 
 		public static bool IsItemFile(string file)

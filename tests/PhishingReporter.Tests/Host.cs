@@ -159,6 +159,14 @@ namespace PhishingReporter.Tests
 			typeof(AddIn).GetMethod("OnPingTimedEvent", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { null, null });
 		}
 
+		/// <summary>The add-in's log: NLog puts its relative file name under the host's base directory.</summary>
+		public static string Log()
+		{
+			var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Logging.Logger.GetFilePath());
+			using (var stream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete))
+				return new StreamReader(stream).ReadToEnd();
+		}
+
 		/// <summary>The server's work queue for one account (what its next heartbeat answers).</summary>
 		public static void Queue(string account, JObject work)
 		{
@@ -177,10 +185,10 @@ namespace PhishingReporter.Tests
 		}
 
 		/// <summary>A fresh copy of a sample item in the same folder, so a test may move or change it.</summary>
-		public static string Copy(string item)
+		public static string Copy(string item, string prefix = "t")
 		{
 			Start();
-			var copy = Path.Combine(Path.GetDirectoryName(item), "t" + Guid.NewGuid().ToString("N").Substring(0, 6) + Path.GetExtension(item));
+			var copy = Path.Combine(Path.GetDirectoryName(item), prefix + Guid.NewGuid().ToString("N").Substring(0, 6) + Path.GetExtension(item));
 			File.Copy(Path.Combine(Mailbox, item), Path.Combine(Mailbox, copy));
 			return copy.Replace('\\', '/');
 		}

@@ -114,9 +114,9 @@ namespace PhishingReporter.Tests
 		{
 			Host.Configure("IsSendInformationEmail", "true", "To", "soc@example.com", "Subject", "Reported: {SUBJECT}");
 			var sentItems = Path.Combine(Host.Mailbox, Alice, "Sent Items");
-			var before = Directory.GetFiles(sentItems);
+			var before = Directory.GetFiles(sentItems, "*.eml");
 			Host.Run("", "select " + Host.Copy(Invoice), "click " + Explorer1);
-			var sent = File.ReadAllText(Directory.GetFiles(sentItems).Except(before).Single());
+			var sent = File.ReadAllText(Directory.GetFiles(sentItems, "*.eml").Except(before).Single());
 			Assert.Contains("soc@example.com", sent);
 			Assert.Contains("Reported: Your invoice 2026-1187 is overdue", sent);
 			Assert.Contains("headers.txt", sent);
@@ -124,12 +124,12 @@ namespace PhishingReporter.Tests
 			Assert.False(File.Exists(AppSettings.TempFilePath + "\\headers.txt"));
 
 			// A simulation mail gets its own message, is reported without the file, and no information mail goes out.
-			before = Directory.GetFiles(sentItems);
+			before = Directory.GetFiles(sentItems, "*.eml");
 			var output = Host.Run("", "select " + Host.Copy("alice@example.com/Inbox/02-simulation.eml"), "click " + Explorer1);
 			Assert.Contains(AppSettings.SimulationMailMessage, output);
 			Assert.True((bool)Host.Report()["isSendSimulationMails"]);
 			Assert.Empty(Host.Requests("POST_notify_email_v2.File.eml"));
-			Assert.Equal(before, Directory.GetFiles(sentItems));
+			Assert.Equal(before, Directory.GetFiles(sentItems, "*.eml"));
 		}
 
 		[Fact]
@@ -158,18 +158,22 @@ namespace PhishingReporter.Tests
 		[Fact]
 		public void Heartbeat_AppliesActionsAndPutsTheirStatusesBack()
 		{
-			string warn = Host.Copy(Invoice), delete = Host.Copy(Invoice), notify = Host.Copy(Invoice);
+			// The permanently deleted mail's name sorts first, and both come into Deleted Items within one second.
+			string warn = Host.Copy(Invoice), delete = Host.Copy(Invoice, "zz"), hardDelete = Host.Copy(Invoice, "aa"), notify = Host.Copy(Invoice);
 			Func<string, JObject> action = item => new JObject { ["investigationId"] = "inv-a", ["emailId"] = Host.App.EntryId(item), ["warningMessage"] = "Do not open" };
+			var permanent = action(hardDelete);
+			permanent["isPermanentDelete"] = true;
 			Host.Queue(Alice, new JObject
 			{
 				["warningActions"] = new JArray(action(warn)),
-				["deleteActions"] = new JArray(action(delete)),
+				["deleteActions"] = new JArray(action(delete), permanent),
 				["deleteAndNotifyActions"] = new JArray(action(notify))
 			});
 			Host.Run("", Host.Beat);
 			Assert.Equal("Suspicious E-Mail,Do not open", Categories(warn));
 			foreach (var moved in new[] { delete, notify })
 				Assert.True(Host.Exists("alice@example.com/Deleted Items/" + Path.GetFileName(moved)), moved);
+			Assert.False(Host.Exists(hardDelete) || Host.Exists("alice@example.com/Deleted Items/" + Path.GetFileName(hardDelete)), hardDelete);
 			Assert.Equal("Suspicious E-Mail,Do not open", Categories("alice@example.com/Deleted Items/" + Path.GetFileName(notify)));
 			foreach (var route in new[] { "warning", "delete", "delete-and-notify" })
 			{
@@ -191,15 +195,16 @@ namespace PhishingReporter.Tests
 		}
 
 		[Fact]
-		public void Heartbeat_FirstBeatChecksTheFileSystemOnce()
+		public void Heartbeat_FirstBeatChecksTheFileSystemOnceInTheLog()
 		{
 			typeof(AddIn).GetField("_isFirstHeartbeat", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-			var before = Directory.GetFiles(Host.Temp, "FileSystemAccessCheck_*.txt");
+			var before = Host.Log().Length;
 			var output = Host.Run("", () => { Host.Beat(); Host.Beat(); });
-			var report = Directory.GetFiles(Host.Temp, "FileSystemAccessCheck_*.txt").Except(before).Single();
-			Assert.Single(Regex.Matches(output, "saved to .*FileSystemAccessCheck_"));
-			Assert.Contains(report, output);
-			Assert.Equal(3, Regex.Matches(File.ReadAllText(report), "is writable = True").Count);
+			var logged = Host.Log().Substring(before);
+			Assert.Single(Regex.Matches(logged, "START : FILE SYSTEM ACCESS CHECK"));
+			Assert.Equal(3, Regex.Matches(logged, "is writable = True").Count);
+			Assert.Empty(Directory.GetFiles(Host.Temp, "FileSystemAccessCheck_*.txt"));
+			Assert.DoesNotContain("saved to", output);
 			Assert.Equal(2 * 2, Host.Requests("POST_heartbeat.txt").Length);
 		}
 

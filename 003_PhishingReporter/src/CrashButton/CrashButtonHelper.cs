@@ -10,7 +10,7 @@ namespace PhishingReporter.CrashButton
 {
     /// <summary>
     /// Builds the diagnostic reports the keyboard shortcut asks for, logs them and saves them as one
-    /// text file in TempFilePath.
+    /// text file in TempFilePath; the first heartbeat's file-system check goes to the log only.
     /// </summary>
     public static class CrashButtonHelper
     {
@@ -42,11 +42,13 @@ namespace PhishingReporter.CrashButton
         }
 
         /// <summary>
-        /// Reports whether TempPath, TempFilePath and the log folder can be written.
+        /// Reports in the log whether TempPath, TempFilePath and the log folder can be written. It runs
+        /// on the heartbeat's timer thread, where nobody asked for it: no file is saved and no dialog
+        /// is shown.
         /// </summary>
         public static void ReportFileSystemAccessCheck()
         {
-            Report("FileSystemAccessCheck", () =>
+            try
             {
                 const string reportName = "FILE SYSTEM ACCESS CHECK";
                 var sb = new StringBuilder();
@@ -56,8 +58,12 @@ namespace PhishingReporter.CrashButton
                 var logFolder = Path.GetDirectoryName(Path.GetFullPath(Logger.GetFilePath()));
                 sb.AppendLine($"Log folder ({logFolder}) is writable = {IsFolderWritable(logFolder)}");
                 sb.Append(GetReportFooter(reportName, 1));
-                return sb.ToString();
-            });
+                Logger.LogInfo(Environment.NewLine + sb);
+            }
+            catch (Exception e)
+            {
+                Logger.LogError("File system access check error", e);
+            }
         }
 
         private static void Report(string fileNamePrefix, params Func<string>[] reporters)
