@@ -89,6 +89,8 @@ namespace PhishingReporter.Tests
 			ApiUrl = "http://127.0.0.1:" + port + "/api";
 			Server = new ReporterServer.Server(ApiUrl, Path.Combine(Root, "server"));
 			Server.Start();
+			// The vault's COM API stand-in (libole32.so) deletes from the server stand-in's archived messages.
+			Environment.SetEnvironmentVariable("VAULT_DIR", Path.Combine(Server.DataFolder, "ev"));
 			Configure();
 			AddinModule.AddinRegister(typeof(AddinModule));
 			var output = new StringWriter();

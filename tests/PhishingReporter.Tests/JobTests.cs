@@ -185,13 +185,34 @@ namespace PhishingReporter.Tests
 		}
 
 		[Fact]
-		public void Heartbeat_DeletesAnArchivedMailThoughTheVaultApiCannotBeActivated()
+		public void Heartbeat_DeletesAnArchivedMailFromTheVault()
 		{
-			var archived = Host.Copy("alice@example.com/Inbox/04-archived.eml");
-			Host.Queue(Alice, new JObject { ["deleteActions"] = new JArray(new JObject { ["investigationId"] = "inv-v", ["emailId"] = Host.App.EntryId(archived) }) });
-			Host.Run("", Host.Beat);
-			Assert.True(Host.Exists("alice@example.com/Deleted Items/" + Path.GetFileName(archived)));
-			Assert.Equal("Completed", (string)JObject.Parse(Host.Requests("PUT_investigations_actions-delete.txt").Single())["items"][0]["status"]);
+			var vault = Path.Combine(Host.Server.DataFolder, "ev");
+			var saveset = Directory.GetFiles(vault).Single();
+			var message = File.ReadAllBytes(saveset);
+			try
+			{
+				// A soft delete sets the vault's copy aside; put back, a permanent delete removes it.
+				foreach (var permanent in new[] { false, true })
+				{
+					var archived = Host.Copy("alice@example.com/Inbox/04-archived.eml");
+					var action = new JObject { ["investigationId"] = "inv-v", ["emailId"] = Host.App.EntryId(archived), ["isPermanentDelete"] = permanent };
+					Host.Queue(Alice, new JObject { ["deleteActions"] = new JArray(action) });
+					var log = Host.Log().Length;
+					Host.Run("", Host.Beat);
+					Assert.Equal("Completed", (string)JObject.Parse(Host.Requests("PUT_investigations_actions-delete.txt").Single())["items"][0]["status"]);
+					Assert.DoesNotContain("deletion error", Host.Log().Substring(log));
+					Assert.False(File.Exists(saveset));
+					var setAside = Path.Combine(vault, "deleted", Path.GetFileName(saveset));
+					Assert.Equal(!permanent, File.Exists(setAside));
+					if (!permanent)
+						File.Move(setAside, saveset);
+				}
+			}
+			finally
+			{
+				File.WriteAllBytes(saveset, message);
+			}
 		}
 
 		[Fact]
