@@ -70,7 +70,7 @@ namespace PhishingReporter
         {
             lock (_lock)
             {
-                return _addInAccounts;
+                return _addInAccounts.ToList();
             }
         }
 

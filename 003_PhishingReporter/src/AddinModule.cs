@@ -203,12 +203,9 @@ namespace PhishingReporter
 						{
 							Logger.LogError(e.Message, e);
 						}
-
-						// The per-account objects are released only inside this branch, so stores
-						// that already have the category keep their references until garbage
-						// collection.
-						ComHelper.ReleaseComObjects(categories, store, account);
 					}
+
+					ComHelper.ReleaseComObjects(categories, store, account);
 				}
 			}
 			catch (Exception ex)
@@ -290,6 +287,7 @@ namespace PhishingReporter
 					catch (Exception ex)
 					{
 						Logger.LogError("Notify error", ex);
+						MsgBox.ShowOk(AppSettings.EmailSendingErrorMessage);
 					}
 					finally
 					{
@@ -349,9 +347,13 @@ namespace PhishingReporter
 						MsgBox.ShowOk(AppSettings.EmailFormatErrorMessage);
 					}
 
-					// The inspector is released only when it had a current item; with a null item
-					// it is left to garbage collection.
+					// The inspector is released with its current item; with a null item it is
+					// released alone below.
 					ComHelper.ReleaseComObjects(currentItem, inspector);
+				}
+				else
+				{
+					ComHelper.ReleaseComObject(inspector);
 				}
 			}
 			else

@@ -24,6 +24,18 @@ namespace WPFCustomMessageBox
 				: MessageBoxResult.No;
 		}
 
+		/// <summary>As ShowYesNo; the Cancel caption, c or end of input is Cancel.</summary>
+		public static MessageBoxResult ShowYesNoCancel(string messageBoxText, string caption, string yesButtonText, string noButtonText, string cancelButtonText, MessageBoxImage icon)
+		{
+			Print(messageBoxText, caption, icon, yesButtonText, noButtonText, cancelButtonText);
+			var answer = (Console.In.ReadLine() ?? "c").Trim();
+			if (answer.Equals(cancelButtonText?.Trim(), StringComparison.OrdinalIgnoreCase) || answer.Equals("c", StringComparison.OrdinalIgnoreCase))
+				return MessageBoxResult.Cancel;
+			return answer.Equals(yesButtonText?.Trim(), StringComparison.OrdinalIgnoreCase) || answer.Equals("y", StringComparison.OrdinalIgnoreCase)
+				? MessageBoxResult.Yes
+				: MessageBoxResult.No;
+		}
+
 		private static void Print(string messageBoxText, string caption, MessageBoxImage icon, params string[] buttons)
 		{
 			Console.Out.WriteLine("[" + icon + "] " + caption);

@@ -4,6 +4,7 @@ namespace System.Windows
 	public enum MessageBoxResult
 	{
 		OK = 1,
+		Cancel = 2,
 		Yes = 6,
 		No = 7
 	}

@@ -103,6 +103,7 @@ namespace PhishingReporter.Tests
 			var mail = Host.Copy(Invoice);
 			var output = Host.Run(answer, "select " + mail, "click " + Explorer1);
 			Assert.Equal(answer != "", output.Contains("[Yes] [No]"));
+			Assert.Equal(settings.StartsWith("IsConfirmation"), output.Contains("[Yes] [No] [Cancel]"));
 			Assert.Equal(reported, Host.Requests("POST_notify_email_v2.Data.json").Length == 1);
 			Assert.Equal(reported, output.Contains(AppSettings.AnalysisThankYouMessage));
 			Assert.Equal(deleted, Host.Exists("alice@example.com/Deleted Items/" + Path.GetFileName(mail)));
@@ -158,22 +159,27 @@ namespace PhishingReporter.Tests
 		[Fact]
 		public void Heartbeat_AppliesActionsAndPutsTheirStatusesBack()
 		{
-			// The permanently deleted mail's name sorts first, and both come into Deleted Items within one second.
-			string warn = Host.Copy(Invoice), delete = Host.Copy(Invoice, "zz"), hardDelete = Host.Copy(Invoice, "aa"), notify = Host.Copy(Invoice);
+			// The permanently deleted mail's name sorts first, and both come into Deleted Items within one second. A mail
+			// already in Deleted Items comes before them; the permanent delete-and-notify finds copies of its text there.
+			string warn = Host.Copy(Invoice), delete = Host.Copy(Invoice, "zz"), hardDelete = Host.Copy(Invoice, "aa"), notify = Host.Copy(Invoice), notifyHard = Host.Copy(Invoice);
+			string copy = Host.Copy(Invoice), trashed = "alice@example.com/Deleted Items/" + Path.GetFileName(copy);
+			Directory.CreateDirectory(Path.Combine(Host.Mailbox, "alice@example.com/Deleted Items"));
+			File.Move(Path.Combine(Host.Mailbox, copy), Path.Combine(Host.Mailbox, trashed));
 			Func<string, JObject> action = item => new JObject { ["investigationId"] = "inv-a", ["emailId"] = Host.App.EntryId(item), ["warningMessage"] = "Do not open" };
-			var permanent = action(hardDelete);
-			permanent["isPermanentDelete"] = true;
+			Func<string, JObject> permanent = item => { var a = action(item); a["isPermanentDelete"] = true; return a; };
 			Host.Queue(Alice, new JObject
 			{
 				["warningActions"] = new JArray(action(warn)),
-				["deleteActions"] = new JArray(action(delete), permanent),
-				["deleteAndNotifyActions"] = new JArray(action(notify))
+				["deleteActions"] = new JArray(action(delete), permanent(hardDelete), permanent(trashed)),
+				["deleteAndNotifyActions"] = new JArray(action(notify), permanent(notifyHard))
 			});
 			Host.Run("", Host.Beat);
 			Assert.Equal("Suspicious E-Mail,Do not open", Categories(warn));
 			foreach (var moved in new[] { delete, notify })
 				Assert.True(Host.Exists("alice@example.com/Deleted Items/" + Path.GetFileName(moved)), moved);
-			Assert.False(Host.Exists(hardDelete) || Host.Exists("alice@example.com/Deleted Items/" + Path.GetFileName(hardDelete)), hardDelete);
+			foreach (var gone in new[] { hardDelete, notifyHard })
+				Assert.False(Host.Exists(gone) || Host.Exists("alice@example.com/Deleted Items/" + Path.GetFileName(gone)), gone);
+			Assert.False(Host.Exists(trashed), trashed);
 			Assert.Equal("Suspicious E-Mail,Do not open", Categories("alice@example.com/Deleted Items/" + Path.GetFileName(notify)));
 			foreach (var route in new[] { "warning", "delete", "delete-and-notify" })
 			{
@@ -261,6 +267,33 @@ namespace PhishingReporter.Tests
 			Host.Run("", Host.Beat);
 			Assert.True(AddInCacheRepository.Instance.GetItem(Alice, id).IsStopped);
 			Assert.Empty(Host.Requests("POST_investigations_" + id + "_user.txt"));
+		}
+
+		[Fact]
+		public void Heartbeat_InvestigationWindowIsTakenToTheUserTimeZone()
+		{
+			var zone = Environment.GetEnvironmentVariable("TZ");
+			try
+			{
+				// India is 5:30 ahead: 10:30 to 12:00 UTC is 16:00 to 17:30 there, and the reply came in at 12:00 UTC.
+				Environment.SetEnvironmentVariable("TZ", "Asia/Kolkata");
+				TimeZoneInfo.ClearCachedData();
+				var id = "inv-" + Guid.NewGuid().ToString("N").Substring(0, 6);
+				var investigation = new JObject
+				{
+					["investigationId"] = id, ["investigationScanTypeId"] = "scan", ["investigationType"] = "Auto", ["status"] = "Active",
+					["startDate"] = "05/12/2026 10:30", ["endDate"] = "05/12/2026 12:00", ["headers"] = new JArray(new JObject { ["subject"] = "Quarterly report" })
+				};
+				Host.Queue(Alice, new JObject { ["investigations"] = new JArray(investigation) });
+				Host.Run("", Host.Beat);
+				var subjects = Host.Requests("POST_investigations_" + id + "_result.txt").Select(r => (string)JObject.Parse(r)["subject"]);
+				Assert.Equal(new[] { "Quarterly report", "RE: Quarterly report" }, subjects.OrderBy(s => s));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+			}
 		}
 
 		[Fact]

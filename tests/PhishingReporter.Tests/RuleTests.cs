@@ -78,6 +78,7 @@ namespace PhishingReporter.Tests
 			Assert.Equal(new DateTime(2021, 3, 7, 9, 5, 0), read);
 			Assert.Equal(DateTimeKind.Utc, read.Kind);
 			Assert.Equal("\"07/03/2021 09:05\"", JsonConvert.SerializeObject(new DateTime(2021, 3, 7, 9, 5, 0, DateTimeKind.Utc), settings));
+			Assert.Equal("\"07/03/2021 09:05\"", JsonConvert.SerializeObject(new DateTime(2021, 3, 7, 9, 5, 0, DateTimeKind.Utc).ToLocalTime(), settings));
 
 			// Text in another format comes back as it was read.
 			var reader = new JsonTextReader(new StringReader("\"2021-03-07\"")) { DateParseHandling = DateParseHandling.None };

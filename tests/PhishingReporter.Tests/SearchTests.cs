@@ -38,7 +38,8 @@ namespace PhishingReporter.Tests
 				new InvestigationBodyDto { Url = "HTTP://paypa1-secure.example/login" },
 				new InvestigationBodyDto { Keyword = " verify your ACCOUNT " },
 				new InvestigationBodyDto { Regex = @"\b1187\b" },
-				new InvestigationBodyDto { Url = "http://example.com", Keyword = "refund", Regex = "^zzz" }
+				new InvestigationBodyDto { Url = "http://example.com", Keyword = "refund", Regex = "^zzz" },
+				new InvestigationBodyDto { Url = " ", Keyword = "", Regex = " " }
 			};
 			Assert.Equal("BodyUrl,BodyKeyword,BodyRegex,BodyRegex", string.Join(",", new BodySearchProcessor().Search(Host.Mail(Invoice), filters)));
 		}

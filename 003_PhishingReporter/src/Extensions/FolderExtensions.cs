@@ -41,7 +41,7 @@ namespace PhishingReporter.Extensions
             catch (System.Exception e)
             {
                 Logging.Logger.LogDebug("GetFolderAccessProperty : " + e.ToString());
-                return -1;
+                return 0;
             }
         }
 

@@ -36,9 +36,11 @@ namespace PhishingReporter.Helper
         {
             //Convert utc date time to dd/MM/yyyy HH:mm
             TimeZoneInfo timeZoneInfo = TimeZoneInfo.FindSystemTimeZoneById(_timeZoneId);
-            // Convert.ToDateTime throws on values that cannot be converted to a DateTime. With the
-            // zone fixed to UTC, the written clock time equals the UTC value.
-            DateTime dateTime = TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(value), timeZoneInfo);
+            // Convert.ToDateTime throws on values that cannot be converted to a DateTime. A local
+            // time is taken to UTC first. With the zone fixed to UTC, the written clock time equals
+            // the UTC value.
+            DateTime dateTime = Convert.ToDateTime(value);
+            dateTime = TimeZoneInfo.ConvertTimeFromUtc(dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : dateTime, timeZoneInfo);
             writer.WriteValue(dateTime.ToString(_dateTimeFormat, CultureInfo.InvariantCulture));
         }
     }

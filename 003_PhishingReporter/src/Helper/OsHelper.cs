@@ -21,9 +21,13 @@ namespace PhishingReporter.Helper
 
                 // Only the first instance is used. The caption is trimmed and the architecture
                 // appended after one space.
-                foreach (ManagementObject result in searcher.Get())
+                using (searcher)
+                using (ManagementObjectCollection results = searcher.Get())
                 {
-                    return ((string)result["Caption"]).Trim() + " " + ((string)result["OSArchitecture"]);
+                    foreach (ManagementObject result in results)
+                    {
+                        return ((string)result["Caption"]).Trim() + " " + ((string)result["OSArchitecture"]);
+                    }
                 }
 
                 // An empty string means no result or a failed query. It is never null.

@@ -20,12 +20,9 @@ namespace PhishingReporter.Ui
             return messageBoxResult;
         }
 
-        /// <summary>
-        /// Shows only Yes and No buttons, exactly like ShowYesNo.
-        /// </summary>
         public static MessageBoxResult ShowYesNoCancel(string message)
         {
-            var messageBoxResult = CustomMessageBox.ShowYesNo(message, AppSettings.MsgBoxTitle, AppSettings.MsgBoxBtnYesText, AppSettings.MsgBoxBtnNoText, MessageBoxImage.Question);
+            var messageBoxResult = CustomMessageBox.ShowYesNoCancel(message, AppSettings.MsgBoxTitle, AppSettings.MsgBoxBtnYesText, AppSettings.MsgBoxBtnNoText, AppSettings.MsgBoxBtnCancelText, MessageBoxImage.Question);
             return messageBoxResult;
         }
 

@@ -40,6 +40,7 @@ namespace PhishingReporter.Modules.Action
                 {
                     try
                     {
+                        string errorMsg = null;
                         var item = namespace_.GetItemFromID(action.EmailId);
 
                         if (item == null)
@@ -81,28 +82,24 @@ namespace PhishingReporter.Modules.Action
                                         Microsoft.Office.Interop.Outlook.MailItem newMailItem = mailItem.Move(AddinModule.CurrentInstance.OutlookApp
                                             .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
                                                 .OlDefaultFolders.olFolderDeletedItems));
-                                        // Assumes the last item in Deleted Items is the one just
-                                        // moved; the item at that index is deleted whether or not
-                                        // it is the moved mail.
-                                        var itemCount = AddinModule.CurrentInstance.OutlookApp
-                                            .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
-                                                .OlDefaultFolders.olFolderDeletedItems).Items.Count;
-                                        AddinModule.CurrentInstance.OutlookApp
-                                            .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
-                                                .OlDefaultFolders.olFolderDeletedItems).Items[itemCount].Delete();
+                                        // Deleting the moved item from Deleted Items removes it for
+                                        // good.
+                                        newMailItem.Delete();
+                                        ComHelper.ReleaseComObject(newMailItem);
                                     }
                                     catch
                                     {
-                                        // If the move or the delete by index throws, the original
-                                        // item is deleted instead, which only moves it to Deleted
-                                        // Items.
+                                        // If the move or the delete of the moved item throws, the
+                                        // original item is deleted instead, which only moves it to
+                                        // Deleted Items.
                                         mailItem.Delete();
                                     }
                                 }
                                 catch (Exception innerException)
                                 {
-                                    // Errors are only logged, so a permanent delete is reported as
-                                    // Completed even when nothing was removed.
+                                    // The action is reported as CompletedWithError, since nothing
+                                    // was removed.
+                                    errorMsg = innerException.Message;
                                     Logger.LogError(
                                         "IsPermanentDelete inner - InvestigationId : " + action.InvestigationId +
                                         " EmailId : " + action.EmailId, innerException);
@@ -119,13 +116,15 @@ namespace PhishingReporter.Modules.Action
                             {
                                 MailId = action.EmailId,
                                 InvestigationId = action.InvestigationId,
-                                Status = ActionStatus.Completed
+                                Status = errorMsg == null ? ActionStatus.Completed : ActionStatus.CompletedWithError,
+                                ErrorMsg = errorMsg
                             });
+                            ComHelper.ReleaseComObject(mailItem);
                         }
                         else
                         {
-                            // Stays empty when the move fails, so the backend receives an empty
-                            // NewEmailId in that case.
+                            // Stays empty when the move fails, so the backend receives
+                            // CompletedWithError with an empty NewEmailId in that case.
                             var movedListId = string.Empty;
                             try
                             {
@@ -144,6 +143,7 @@ namespace PhishingReporter.Modules.Action
                             }
                             catch (Exception e)
                             {
+                                errorMsg = e.Message;
                                 Logger.LogError(
                                     "IsPermanentDelete false inner - InvestigationId : " + action.InvestigationId +
                                     " EmailId : " + action.EmailId, e);
@@ -153,7 +153,8 @@ namespace PhishingReporter.Modules.Action
                             {
                                 MailId = action.EmailId,
                                 InvestigationId = action.InvestigationId,
-                                Status = ActionStatus.Completed,
+                                Status = errorMsg == null ? ActionStatus.Completed : ActionStatus.CompletedWithError,
+                                ErrorMsg = errorMsg,
                                 NewEmailId = movedListId
                             });
 

@@ -63,6 +63,7 @@ namespace PhishingReporter.Modules.Action
                         var mailItem = item as Microsoft.Office.Interop.Outlook.MailItem;
                         if (mailItem == null)
                         {
+                            ComHelper.ReleaseComObject(item);
                             actionStatusList.Add(new UpdateActionStatus
                             {
                                 MailId = action.EmailId,
@@ -77,6 +78,7 @@ namespace PhishingReporter.Modules.Action
                             // Only the scan of Deleted Items below sets this, so the action counts
                             // as complete only when a matching copy was found and deleted there.
                             var isActionStatusComplated = false;
+                            string movedEntryId = null;
 
                             try
                             {
@@ -106,41 +108,52 @@ namespace PhishingReporter.Modules.Action
                                         continue;
                                     }
 
+                                    movedEntryId = ((Microsoft.Office.Interop.Outlook.MailItem)newMailItem).EntryID;
                                     ComHelper.ReleaseComObject(newMailItem);
                                 }
                                 catch (Exception innerException)
                                 {
-                                    // A failed archive delete or move is only logged, so the scan
-                                    // below still runs and can find an earlier copy.
+                                    // A failed archive check or move is logged and passed on, so the
+                                    // action is reported as CompletedWithError.
                                     Logger.LogDebug("DeleteAndNotifyAction-Process-IsPermanentDelete inner : " +
                                                          innerException);   
+                                    throw;
                                 }
 
                                 var deletedItems = AddinModule.CurrentInstance.OutlookApp.GetNamespace("MAPI")
                                     .GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders
                                         .olFolderDeletedItems);
-                                // Matches on subject and body only, so every item in Deleted Items
-                                // with the same text is deleted, including unrelated copies.
-                                foreach (var newMailItem in deletedItems.Items)
+                                var deletedItemList = deletedItems.Items;
+                                // Matches on the moved item's entry ID, so only the moved mail is
+                                // deleted; the scan stops there.
+                                foreach (var newMailItem in deletedItemList)
                                 {
-                                    // mailItem still refers to the item read before the move, so
-                                    // its subject and body serve as the key for the match.
                                     if (newMailItem is Microsoft.Office.Interop.Outlook.MailItem newMail &&
-                                        newMail.Subject == mailItem.Subject && newMail.Body == mailItem.Body)
+                                        newMail.EntryID == movedEntryId)
                                     {
                                         newMail.Delete();
                                         isActionStatusComplated = true;
+                                        ComHelper.ReleaseComObject(newMail);
+                                        break;
                                     }
+                                    ComHelper.ReleaseComObject(newMailItem);
                                 }
+                                ComHelper.ReleaseComObjects(deletedItemList, deletedItems);
                             }
                             catch (Exception outerException)
                             {
+                                // Passed on, so the action is reported as CompletedWithError.
                                 Logger.LogDebug("DeleteAndNotifyAction-Process-IsPermanentDelete outer : " +
                                                      outerException);
+                                throw;
+                            }
+                            finally
+                            {
+                                ComHelper.ReleaseComObject(mailItem);
                             }
 
-                            // If nothing matched, or the scan threw, the result is ItemNotFound
-                            // even when the archive copy was already erased.
+                            // If nothing matched, the result is ItemNotFound even when the archive
+                            // copy was already erased.
                             if (!isActionStatusComplated)
                             {
                                 actionStatusList.Add(new UpdateActionStatus
@@ -191,8 +204,6 @@ namespace PhishingReporter.Modules.Action
                                 InvestigationId = action.InvestigationId,
                                 Status = ActionStatus.Completed
                             });
-                            // Only released on this path; on the other paths the COM reference is
-                            // left to the runtime.
                             ComHelper.ReleaseComObject(mailItem);
                         }
                     }

@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.Office.Interop.Outlook;
 using PhishingReporter.Extensions;
+using PhishingReporter.Helper;
 using PhishingReporter.Logging;
 using PhishingReporter.Properties;
 using PhishingReporter.Services.Report;
@@ -58,9 +59,9 @@ namespace PhishingReporter.Modules.EmailNotifier
                 Logger.LogDebug($"AppSettings.IsDeleteEmailBeforeAnalysis : {AppSettings.IsDeleteEmailBeforeAnalysis}");
                 Logger.LogDebug($"AppSettings.IsDeleteEmailBeforeAnalysis : {AppSettings.IsDeleteWithoutConfirmation}");
 
-                // In delete-first mode a successful send deletes the mail and returns. A failed
-                // send or a "No" answer falls through to the plain send below, so the report can
-                // be sent a second time.
+                // In delete-first mode a successful send deletes the mail and returns, and a failed
+                // send shows the error and returns. A "No" answer falls through to the plain send
+                // below.
                 if (AppSettings.IsDeleteEmailBeforeAnalysis)
                 {
                     if (AppSettings.IsDeleteWithoutConfirmation)
@@ -84,6 +85,7 @@ namespace PhishingReporter.Modules.EmailNotifier
                         else
                         {
                             MsgBox.ShowOk(AppSettings.EmailSendingErrorMessage);
+                            return;
                         }
                     }
                     else
@@ -109,13 +111,13 @@ namespace PhishingReporter.Modules.EmailNotifier
                             else
                             {
                                 MsgBox.ShowOk(AppSettings.EmailSendingErrorMessage);
+                                return;
                             }
                         }
                     }
                 }
 
-                // Reached when deletion is off, the user answered No, or a delete-mode send
-                // failed.
+                // Reached when deletion is off or the user answered No.
                 if (Send(buildResult))
                 {
                     if (isSimulationEmailReport)
@@ -132,6 +134,7 @@ namespace PhishingReporter.Modules.EmailNotifier
             catch (System.Exception e)
             {
                 Logger.LogError("Header parse or config reading problem", e);
+                MsgBox.ShowOk(AppSettings.EmailSendingErrorMessage);
             }
         }
 
@@ -226,13 +229,13 @@ namespace PhishingReporter.Modules.EmailNotifier
                     email.Headers.Select(item => item.Key + " : " + item.Value));
 
                 var mStrm = new MemoryStream(Encoding.UTF8.GetBytes(headersString));
-                // A fixed file name, so it is overwritten on each report and deleted only after a
-                // successful Send.
+                // A fixed file name, so it is overwritten on each report; it is deleted after the
+                // Send, or in the catch below when that fails.
                 var headersFilePath = AppSettings.TempFilePath + "\\headers.txt";
-                var fileStream = new FileStream(headersFilePath, FileMode.Create, FileAccess.Write);
-                mStrm.WriteTo(fileStream);
-                fileStream.Close();
-                fileStream.Dispose();
+                using (var fileStream = new FileStream(headersFilePath, FileMode.Create, FileAccess.Write))
+                {
+                    mStrm.WriteTo(fileStream);
+                }
 
                 // Attaches the reported mail as an item, shown under its subject stripped of
                 // characters that are invalid in file names.
@@ -249,6 +252,7 @@ namespace PhishingReporter.Modules.EmailNotifier
             catch (System.Exception e)
             {
                 Logger.LogDebug($"Error occured in information email sending process : {e}");
+                FileHelper.DeleteFileIfExists(AppSettings.TempFilePath + "\\headers.txt");
                 // This logs email.Subject and email.Email, so a null email would throw again
                 // inside the catch.
                 Logger.LogError("Phishing reporter add-in could not report \"" + email.Subject + "\" email from " + email.Email + ". This email account is not a valid sender account. Please check the setting in Outlook and make sure you have a valid sender account or contact your network administrator.", e);
@@ -274,7 +278,8 @@ namespace PhishingReporter.Modules.EmailNotifier
         }
 
         /// <summary>
-        /// A null response from the service throws here; Process catches it and shows no message.
+        /// A null response from the service throws here; Process catches it and shows the sending
+        /// error.
         /// </summary>
         private static bool Send(BuildResult buildResult)
         {

@@ -64,9 +64,8 @@ namespace PhishingReporter.Modules.Heartbeat
                                     !InvestigationHelper.RunningInvestigationList.Contains(investigation.InvestigationId) &&
                                     !isAdded)
                                 {
-                                    // The start below still runs even when the locked recheck
-                                    // fails, so the limit and the duplicate check are only
-                                    // reliable here in the unlocked pre-check.
+                                    // When the locked recheck fails, the investigation is neither
+                                    // cached nor started.
                                     lock (InvestigationHelper
                                         .RunningInvestigationList)
                                     {
@@ -74,6 +73,10 @@ namespace PhishingReporter.Modules.Heartbeat
                                             !InvestigationHelper.RunningInvestigationList.Contains(investigation.InvestigationId))
                                         {
                                             InvestigationHelper.RunningInvestigationList.Add(investigation.InvestigationId);
+                                        }
+                                        else
+                                        {
+                                            continue;
                                         }
                                     }
 

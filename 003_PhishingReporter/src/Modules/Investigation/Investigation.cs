@@ -75,8 +75,8 @@ namespace PhishingReporter.Modules.Investigation
                 }
 
                 // Update start and end date with user timezone
-                var timeDifference = DateTime.Now - DateTime.UtcNow;
-                int difference = timeDifference.Hours;
+                var timeDifference = TimeZoneInfo.Local.GetUtcOffset(DateTime.UtcNow);
+                double difference = timeDifference.TotalHours;
                 _filter.StartDate = _filter.StartDate.AddHours(difference);
                 _filter.EndDate = _filter.EndDate.AddHours(difference);
                 Logger.LogInfo($"Investigation dates calibrated to local machine time, Start Date : {_filter.StartDate} End Date : {_filter.EndDate}");

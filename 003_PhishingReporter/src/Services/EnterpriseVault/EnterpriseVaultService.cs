@@ -26,12 +26,11 @@ namespace PhishingReporter.Services.EnterpriseVault
 
         public static EnterpriseVaultSettings GetDefaultSettings()
         {
-            // Downloads go to a fixed folder under the public profile, so the path is the same for
-            // every user on the machine.
+            // Downloads go to a folder in the user's own temp folder, which other users cannot read.
             return new EnterpriseVaultSettings()
             {
                 EnterpriseVaultBaseUrl = GetEnterpriseVaultBaseUrl(),
-                MailDownloadFolder = "C:\\Users\\Public\\PhishingReporter\\EV"
+                MailDownloadFolder = Path.Combine(Path.GetTempPath(), "PhishingReporter", "EV")
             };
         }
 
@@ -171,10 +170,12 @@ namespace PhishingReporter.Services.EnterpriseVault
 
             // Authenticates with the signed-in Windows user's credentials through the system
             // proxy; a failed download throws to the caller.
-            WebClient mClient = new WebClient();
-            mClient.UseDefaultCredentials = true;
-            mClient.Proxy = WebProxy.GetDefaultProxy();
-            mClient.DownloadFile(url, filePath);
+            using (WebClient mClient = new WebClient())
+            {
+                mClient.UseDefaultCredentials = true;
+                mClient.Proxy = WebProxy.GetDefaultProxy();
+                mClient.DownloadFile(url, filePath);
+            }
             // The caller owns the file; this method never deletes it.
             return filePath;
         }

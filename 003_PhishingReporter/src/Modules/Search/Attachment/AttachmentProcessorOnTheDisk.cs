@@ -58,14 +58,16 @@ namespace PhishingReporter.Modules.Search.Attachment
                     // The stream opens with FileShare.ReadWrite so the file can be read while
                     // another handle still holds it. A null stream means open failed, and an empty
                     // hash is returned.
-                    FileStream fileStream = GetFileStream(_attachmentFile.FullName);
-                    if (fileStream == null)
+                    using (FileStream fileStream = GetFileStream(_attachmentFile.FullName))
                     {
-                        return string.Empty;
+                        if (fileStream == null)
+                        {
+                            return string.Empty;
+                        }
+                        byte[] data = md5.ComputeHash(fileStream);
+                        fileStream.Close();
+                        return GetHashData(data);
                     }
-                    byte[] data = md5.ComputeHash(fileStream);
-                    fileStream.Close();
-                    return GetHashData(data);
                 }
                 catch (System.Exception ex)
                 {
@@ -83,14 +85,16 @@ namespace PhishingReporter.Modules.Search.Attachment
             {
                 try
                 {
-                    FileStream fileStream = GetFileStream(_attachmentFile.FullName);
-                    if (fileStream == null)
+                    using (FileStream fileStream = GetFileStream(_attachmentFile.FullName))
                     {
-                        return string.Empty;
+                        if (fileStream == null)
+                        {
+                            return string.Empty;
+                        }
+                        byte[] data = md5.ComputeHash(fileStream);
+                        fileStream.Close();
+                        return GetHashData(data);
                     }
-                    byte[] data = md5.ComputeHash(fileStream);
-                    fileStream.Close();
-                    return GetHashData(data);
                 }
                 catch (System.Exception ex)
                 {

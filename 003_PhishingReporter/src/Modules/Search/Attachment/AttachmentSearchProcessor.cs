@@ -110,7 +110,7 @@ namespace PhishingReporter.Modules.Search.Attachment
                         // Each pass of the inner loop fetches its own attachment reference so it
                         // can release it in the finally without touching the next filter's copy.
                         var attachment = attachmentList[i];
-                        _attachmentProcess.SetAttachment(attachmentList[i]);
+                        _attachmentProcess.SetAttachment(attachment);
 
                         try
                         {
@@ -281,7 +281,7 @@ namespace PhishingReporter.Modules.Search.Attachment
                         }
 
                         var attachment = attachmentList[i];
-                        _attachmentProcess.SetAttachment(attachmentList[i]);
+                        _attachmentProcess.SetAttachment(attachment);
                         try
                         {
                             // Same rule as MD5: the filter digest is upper-cased before an exact,
@@ -336,7 +336,7 @@ namespace PhishingReporter.Modules.Search.Attachment
                         try
                         {
                             // FileInfo takes only the last extension, so "a.tar.gz" yields ".gz".
-                            var fi = new FileInfo(attachmentList[i].FileName);
+                            var fi = new FileInfo(attachment.FileName);
                             var extension = fi.Extension;
                             // Accepts the filter with or without a leading dot. FileInfo.Extension
                             // returns ".exe", so both "exe" and ".exe" match.

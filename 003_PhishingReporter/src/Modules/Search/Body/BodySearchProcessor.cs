@@ -87,7 +87,7 @@ namespace PhishingReporter.Modules.Search.Body
         /// </summary>
         private static bool IsFindUrl(string content, string keyword)
         {
-            if (keyword == null || content == null)
+            if (string.IsNullOrWhiteSpace(keyword) || content == null)
             {
                 return false;
             }
@@ -132,7 +132,7 @@ namespace PhishingReporter.Modules.Search.Body
 
             foreach (var filter in Filters)
             {
-                if (filter.Keyword != null)
+                if (!string.IsNullOrWhiteSpace(filter.Keyword))
                 {
                     Logger.LogDebug("Body-Keyword | Subject : | " + Mail.Subject + " | Filter : | " + filter.Keyword.Trim() + " Real : | <Mail Body Omitted> | Match : " + (Mail.Body.IndexOf(filter.Keyword.Trim(), StringComparison.CurrentCultureIgnoreCase) > -1));
                     // Matches on either the raw body or the HTML-decoded body, the same way as
@@ -173,7 +173,7 @@ namespace PhishingReporter.Modules.Search.Body
             foreach (var filter in Filters)
             {
                 var regex = filter.Regex;
-                if (regex != null)
+                if (!string.IsNullOrWhiteSpace(regex))
                 {
                     // The pattern is compiled again for each filter on every call.
                     var regexSearch = new Regex(regex.Trim(), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
