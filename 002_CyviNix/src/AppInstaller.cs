@@ -145,8 +145,9 @@ namespace CyviNix
                 process.StartInfo.Arguments = argsConfigureService.ToString();
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                // The process is not waited on, and its exit code is not checked.
+                // net start below needs the service, so sc is waited on. Its exit code is not checked.
                 process.Start();
+                process.WaitForExit();
             }
 
             using (var process = new Process())
@@ -168,6 +169,7 @@ namespace CyviNix
                 process.StartInfo.CreateNoWindow = true;
                 process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 process.Start();
+                process.WaitForExit();
             }
         }
 

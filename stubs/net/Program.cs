@@ -26,9 +26,6 @@ namespace NetCommand
             var name = args[1];
             var record = Path.Combine(folder, name + ".service");
 
-            // The installer starts sc.exe and net without waiting on either, so the record may
-            // still be on its way; a service control manager would see it once sc is done.
-            for (var i = 0; i < 50 && args[0].ToLowerInvariant() == "start" && !File.Exists(record); i++) Thread.Sleep(100);
             if (!File.Exists(record))
             {
                 Console.WriteLine("The service name is invalid.");
@@ -91,7 +88,8 @@ namespace NetCommand
             }
 
             running.Kill();
-            running.WaitForExit(10000);
+            // Mono's WaitForExit does not wait on a process it did not start; a killed one has no command line.
+            for (var i = 0; i < 100 && CommandLine(running.Id) != string.Empty; i++) Thread.Sleep(100);
             // sc delete may have marked the record meanwhile.
             lines = File.ReadAllLines(record).Where(l => !l.StartsWith("pid=")).ToList();
             if (lines.Contains("deleted=true")) File.Delete(record);

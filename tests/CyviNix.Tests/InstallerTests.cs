@@ -44,5 +44,49 @@ namespace CyviNix.Tests
                     output + string.Join(",", Directory.EnumerateFileSystemEntries(m.Root, "*", SearchOption.AllDirectories).Where(f => !f.Contains("data"))));
             }
         }
+
+        /// <summary>
+        /// State the moment installutil has exited, before the commands it started could end on their own.
+        /// </summary>
+        private static string[] AtExit(ProcessStartInfo start, string record)
+        {
+            using (var process = Process.Start(start))
+            {
+                process.WaitForExit();
+                return File.Exists(record) ? File.ReadAllLines(record) : new string[0];
+            }
+        }
+
+        /// <summary>
+        /// A killed process that is not yet reaped has no command line.
+        /// </summary>
+        private static bool Runs(string proc)
+        {
+            try
+            {
+                return File.ReadAllText(proc + "/cmdline").Length > 0;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }
+
+        [Fact]
+        public void InstallRegistersBeforeStartingAndUninstallStopsBeforeEmptyingTheFolder()
+        {
+            using (var m = new Machine())
+            {
+                var installUtil = Path.Combine(Machine.Built("stubs/InstallUtil"), "InstallUtil.exe");
+                var record = Path.Combine(m.Services, "CyviNix.service");
+
+                Assert.True(AtExit(m.Start(installUtil, "CyviNix.exe", m.Install), record).Contains("name=CyviNix"), "installutil ended before sc created the service");
+                Assert.True(Machine.WaitFor(() => File.Exists(record) && File.ReadAllText(record).Contains("pid=")), "service not started");
+                var proc = "/proc/" + File.ReadAllLines(record).Single(l => l.StartsWith("pid=")).Substring(4);
+
+                AtExit(m.Start(installUtil, "/u \"" + Path.Combine(m.Install, "CyviNix.exe") + "\"", m.Root), record);
+                Assert.False(Runs(proc), "installutil emptied the folder while the service still ran");
+            }
+        }
     }
 }
