@@ -47,6 +47,20 @@ namespace CyviNix.Tests
             }
         }
 
+        [Fact]
+        public void MachineLoadBehaviorOfThe32BitAddInIsReadFromWow6432NodeOnA64BitOs()
+        {
+            using (var m = new Machine())
+            {
+                m.Key(@"LocalMachine\SOFTWARE\WOW6432Node\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin", ("LoadBehavior", "int", "3"));
+
+                var log = m.RunStartupPass();
+
+                Assert.Equal("3", (string)m.Posted()["AddInInformation"]["HklmLoadBehaviorValue"]);
+                Assert.Contains("|AddInLoadLoadBehaviorValue(HKLM):3|", log);
+            }
+        }
+
         [Theory]
         [InlineData("false", 2, "2", null, null)]
         [InlineData("TRUE", 3, "3", "0", "3")]

@@ -184,11 +184,11 @@ namespace CyviNix.SystemInformation
                 return Environment.Is64BitOperatingSystem
                     ? Registry
                         .GetValue(
-                            @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin",
+                            @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin",
                             "LoadBehavior", string.Empty).ToString()
                     : Registry
                         .GetValue(
-                            @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin",
+                            @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin",
                             "LoadBehavior", string.Empty).ToString();
             }
             catch
@@ -207,7 +207,7 @@ namespace CyviNix.SystemInformation
                 if (version.Length > 4)
                 {
                     version = version.Substring(0, 4);
-                    var outlook86Version = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\Office\" + version +
+                    var outlook86Version = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Office\" + version +
                                            @"\Outlook";
                     var outlookVersion = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Office\" + version + @"\Outlook";
                     return Environment.Is64BitOperatingSystem

@@ -143,7 +143,7 @@ namespace CyviNix.SystemInformation
         {
             try
             {
-                var x32RegPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Windows NT\CurrentVersion\ProfileList\" + sid;
+                var x32RegPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\" + sid;
                 var x64RegPath = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\ProfileList\" + sid;
 
                 var profileImagePath = Environment.Is64BitOperatingSystem
