@@ -176,13 +176,12 @@ namespace CyviNix
                     var isNumeric = IsNumeric(account.LoadBehaviorValue);
                     if(isNumeric)
                     {
-                        // LoadBehavior 3 is the target value; any other number is set to 3 and
-                        // status 1 records that the service had to intervene, while status 0
-                        // records that no change was needed.
+                        // LoadBehavior 3 is the target value; any other number is set to 3 and,
+                        // once that write succeeds, status 1 records that the service had to
+                        // intervene, while status 0 records that no change was needed.
                         if (Convert.ToInt32(account.LoadBehaviorValue) != 3)
                         {
-                            SetLoadBehaviorValue(account, 3);
-                            SetAddInDiagnosticStatusValue(account, 1);
+                            if (SetLoadBehaviorValue(account, 3)) SetAddInDiagnosticStatusValue(account, 1);
                         }
                         else
                         {
@@ -207,16 +206,17 @@ namespace CyviNix
         }
 
         /// <summary>
-        /// Errors are swallowed without logging, so a missing hive for the SID fails silently.
+        /// A failed write, such as a missing hive for the SID, is logged and returns false.
         /// </summary>
-        private static void SetLoadBehaviorValue(OsAccount account, int value)
+        private static bool SetLoadBehaviorValue(OsAccount account, int value)
         {
             try
             {
                 var keyPath = @"HKEY_USERS\" + account.SId + @"\SOFTWARE\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin";
                 Registry.SetValue(keyPath, "LoadBehavior", value);
+                return true;
             }
-            catch { }
+            catch (Exception ex) { Logger.Instance.Log(Logger.LogLevel.Error, "SetLoadBehaviorValue : " + ex.ToString()); return false; }
         }
         private static void SetAddInDiagnosticStatusValue(OsAccount account, int value)
         {
@@ -306,10 +306,12 @@ namespace CyviNix
                     // Only these two lists are deleted from, and only when the key already exists;
                     // throwOnMissingValue false makes an absent entry a no-op.
                     instance4?.DeleteValue("PhishingReporter.Outlook.Addin", false);
+                    instance4?.Close();
 
                     var instance5 = Registry.Users.OpenSubKey(account.SId +
                                                               @"\Software\Microsoft\Office\" + version + @"\Outlook\Resiliency\CrashingAddinList", true);
                     instance5?.DeleteValue("PhishingReporter.Outlook.Addin", false);
+                    instance5?.Close();
 
                 }
                 // Any exception inside the loop skips this final write and every later version.

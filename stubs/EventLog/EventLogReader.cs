@@ -32,7 +32,7 @@ namespace System.Diagnostics.Eventing.Reader
         public object Value { get; }
     }
 
-    public class EventRecord
+    public class EventRecord : IDisposable
     {
         internal EventRecord(DateTime timeCreated, IList<EventProperty> properties)
         {
@@ -42,6 +42,8 @@ namespace System.Diagnostics.Eventing.Reader
 
         public DateTime? TimeCreated { get; }
         public IList<EventProperty> Properties { get; }
+
+        public void Dispose() { }
     }
 
     /// <summary>
@@ -49,7 +51,7 @@ namespace System.Diagnostics.Eventing.Reader
     /// Windows saves them. Events of the query's log (System/Channel) are filtered by the query's
     /// provider name, EventID and SystemTime bounds, oldest first or newest first.
     /// </summary>
-    public class EventLogReader
+    public class EventLogReader : IDisposable
     {
         private readonly Queue<EventRecord> _records;
 
@@ -95,6 +97,8 @@ namespace System.Diagnostics.Eventing.Reader
         {
             return _records.Count > 0 ? _records.Dequeue() : null;
         }
+
+        public void Dispose() { }
 
         private static XElement Child(XElement element, string localName)
         {

@@ -8,6 +8,8 @@ namespace CyviNix.Service
 {
     public class Service
     {
+        private System.Timers.Timer myTimer;
+
         /// <summary>
         /// A one-off startup pass runs on its own thread, and after that the timer fires every hour
         /// (3,600,000 ms).
@@ -17,7 +19,7 @@ namespace CyviNix.Service
             var startupThread = new Thread(ProcessStartup);
             startupThread.Start();
 
-            System.Timers.Timer myTimer = new System.Timers.Timer();
+            myTimer = new System.Timers.Timer();
             myTimer.Elapsed += new ElapsedEventHandler(OnPingTimedEvent);
             myTimer.Interval = 3600000;
             myTimer.Enabled = true;
@@ -25,6 +27,7 @@ namespace CyviNix.Service
 
         public void Stop()
         {
+            myTimer.Dispose();
         }
 
         private static void OnPingTimedEvent(object source, ElapsedEventArgs e)

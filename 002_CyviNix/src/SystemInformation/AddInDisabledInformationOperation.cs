@@ -26,10 +26,11 @@ namespace CyviNix.SystemInformation
 
             try
             {
-                var eventReader = new EventLogReader(eventLog);
+                using var eventReader = new EventLogReader(eventLog);
 
                 EventRecord eventdetail;
                 while ((eventdetail = eventReader.ReadEvent()) != null)
+                using (eventdetail)
                 {
                     var thresholdTime = GetThresholdTime(eventdetail.Properties[0].Value.ToString());
                     var timeTaken = GetTimeTaken(eventdetail.Properties[0].Value.ToString());

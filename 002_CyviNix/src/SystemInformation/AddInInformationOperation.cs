@@ -82,8 +82,8 @@ namespace CyviNix.SystemInformation
                 Logger.Instance.LogDebug(
                     "Checking Registry Outlook 32Bit Path: HKEY_LOCAL_MACHINE\\SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\App Paths\\OUTLOOK.EXE");
                 var outlookPath =
-                    Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\OUTLOOK.EXE")
-                        ?.GetValue("", @"").ToString();
+                    Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\OUTLOOK.EXE", "", @"")
+                        ?.ToString();
                 Logger.Instance.LogDebug("Registry Outlook 32Bit Path: " + outlookPath);
 
                 if (string.IsNullOrEmpty(outlookPath))
@@ -92,9 +92,9 @@ namespace CyviNix.SystemInformation
                         "Checking Registry Outlook 64Bit Path: HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\App Paths\\OUTLOOK.EXE");
                     outlookPath =
                         Registry
-                            .LocalMachine.OpenSubKey(
-                                @"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\OUTLOOK.EXE")?.GetValue(
-                                "", @"").ToString();
+                            .GetValue(
+                                @"HKEY_LOCAL_MACHINE\SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\OUTLOOK.EXE",
+                                "", @"")?.ToString();
                     Logger.Instance.LogDebug("Registry Outlook 64Bit Path: " + outlookPath);
                 }
 

@@ -29,9 +29,10 @@ namespace CyviNix.SystemInformation
 
             try
             {
-                var eventLogReader = new EventLogReader(eventLogQuery);
+                using var eventLogReader = new EventLogReader(eventLogQuery);
 
                 for (EventRecord eventLog; (eventLog = eventLogReader.ReadEvent()) != null;)
+                using (eventLog)
                 {
                     // Item1 is the event time. Item2 is the boot value parsed from the event's
                     // first property.

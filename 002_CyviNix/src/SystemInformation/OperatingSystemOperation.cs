@@ -30,14 +30,15 @@ namespace CyviNix.SystemInformation
             {
                 var oMs = new ManagementScope();
                 var oQuery = new SelectQuery();
-                var oSearcher = new ManagementObjectSearcher();
+                using var oSearcher = new ManagementObjectSearcher();
 
                 oQuery.QueryString = @"SELECT Caption, OSArchitecture FROM Win32_OperatingSystem";
 
                 oSearcher.Scope = oMs;
                 oSearcher.Query = oQuery;
 
-                foreach (ManagementObject oReturn in oSearcher.Get())
+                using var oResults = oSearcher.Get();
+                foreach (ManagementObject oReturn in oResults)
                 {
                     var sisplayText = ((string)oReturn["Caption"]).Trim();
                     var architectureText = (string)oReturn["OSArchitecture"];

@@ -106,7 +106,7 @@ namespace CyviNix.SystemInformation
                 var outlookVersionRegistryKey = GetOutlookVersionRegistryPath(outlookVersion);
                 var disabledItemRegKey = sid + @"\SOFTWARE\Microsoft\Office\" + outlookVersionRegistryKey +
                                          @"\Outlook\Resiliency\DisabledItems";
-                var registryKey = Registry.Users.OpenSubKey(disabledItemRegKey);
+                using var registryKey = Registry.Users.OpenSubKey(disabledItemRegKey);
                 var disabledItemValues = registryKey?.GetValueNames();
 
                 if (disabledItemValues == null)
@@ -181,7 +181,7 @@ namespace CyviNix.SystemInformation
                                  @"\SOFTWARE\Microsoft\Windows NT\CurrentVersion\Windows Messaging Subsystem\Profiles\";
 
             Logger.Instance.LogDebug($"Opening registry sub key: HKEY_USERS\\{profileRegPath}");
-            var profileKey = Registry.Users.OpenSubKey(profileRegPath);
+            using var profileKey = Registry.Users.OpenSubKey(profileRegPath);
             var profileItems = new List<OsAccountEmail>();
 
             if (profileKey == null)
@@ -209,11 +209,11 @@ namespace CyviNix.SystemInformation
 
                     Logger.Instance.LogDebug(
                         $"Opening registry sub key: HKEY_USERS\\{profileSubProfilePath}");
-                    var subProfileKeyNames = Registry.Users.OpenSubKey(profileSubProfilePath)
-                        ?.GetSubKeyNames();
+                    using var subProfileKey = Registry.Users.OpenSubKey(profileSubProfilePath);
+                    var subProfileKeyNames = subProfileKey?.GetSubKeyNames();
 
                     Logger.Instance.LogDebug(
-                        "Sub Keys: " + string.Join(",", subProfileKeyNames));
+                        "Sub Keys: " + string.Join(",", subProfileKeyNames ?? new string[0]));
 
                     if (subProfileKeyNames == null)
                         continue;
@@ -288,7 +288,7 @@ namespace CyviNix.SystemInformation
                                  @"\Outlook\Profiles\";
 
             Logger.Instance.LogDebug("Opening registry sub key: HKEY_USERS\\" + profileRegPath);
-            var profileKey = Registry.Users.OpenSubKey(profileRegPath);
+            using var profileKey = Registry.Users.OpenSubKey(profileRegPath);
             var profileItems = new List<OsAccountEmail>();
 
             if (profileKey == null)
@@ -315,10 +315,10 @@ namespace CyviNix.SystemInformation
                         @"\9375CFF0413111d3B88A00104B2A6676";
 
                     Logger.Instance.LogDebug("Opening Registry Sub Key: HKEY_USERS\\" + profileSubProfilePath);
-                    var subProfileKeyNames = Registry.Users.OpenSubKey(profileSubProfilePath)
-                        ?.GetSubKeyNames();
+                    using var subProfileKey = Registry.Users.OpenSubKey(profileSubProfilePath);
+                    var subProfileKeyNames = subProfileKey?.GetSubKeyNames();
 
-                    Logger.Instance.LogDebug("Sub Keys: " + string.Join(",", subProfileKeyNames));
+                    Logger.Instance.LogDebug("Sub Keys: " + string.Join(",", subProfileKeyNames ?? new string[0]));
                     if (subProfileKeyNames == null)
                         continue;
 
