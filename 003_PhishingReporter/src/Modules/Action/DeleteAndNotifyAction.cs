@@ -185,16 +185,18 @@ namespace PhishingReporter.Modules.Action
                             mailItem.Categories = $"{AppSettings.WarningLabel},{action.WarningMessage}";
                             mailItem.Save();
 
+                            string errorMsg = null;
                             try
                             {
-                                // A failed move is only logged, and the action still reports
-                                // Completed because the label was saved.
+                                // A failed move is logged and reported as CompletedWithError; the
+                                // label stays saved.
                                 mailItem.Move(AddinModule.CurrentInstance.OutlookApp
                                     .GetNamespace("MAPI").GetDefaultFolder(Microsoft.Office.Interop.Outlook
                                         .OlDefaultFolders.olFolderDeletedItems));
                             }
                             catch (Exception e)
                             {
+                                errorMsg = e.Message;
                                 Logger.LogDebug("DeleteAndNotifyAction-Process-IsNotPermanentDelete : " + e);
                             }
 
@@ -202,7 +204,8 @@ namespace PhishingReporter.Modules.Action
                             {
                                 MailId = action.EmailId,
                                 InvestigationId = action.InvestigationId,
-                                Status = ActionStatus.Completed
+                                Status = errorMsg == null ? ActionStatus.Completed : ActionStatus.CompletedWithError,
+                                ErrorMsg = errorMsg
                             });
                             ComHelper.ReleaseComObject(mailItem);
                         }
