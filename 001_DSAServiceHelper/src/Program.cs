@@ -74,7 +74,7 @@ namespace DSAServiceHelper
 
                 Global.Logging = new LoggingController();
                 // Network logging is turned off in production builds.
-                Global.NetworkLogging = Common.IsProdBuild() ? (ILogging)new NoLogging() : (ILogging)new LoggingController();
+                Global.NetworkLogging = Common.IsProdBuild() ? new NoLogging() : new LoggingController();
                 ISettingsRead settingReader = new SettingsReadController();
 
                 var localLogDirectory = settingReader.GetDsaLocalLogDirectory();
@@ -107,11 +107,11 @@ namespace DSAServiceHelper
                 string serviceExeVersion = null;
                 try
                 {
-                    var ass = Assembly.GetExecutingAssembly();
+                    var assembly = Assembly.GetExecutingAssembly();
                     // Path and version are only used in the startup trace; if either lookup fails,
                     // the trace prints a placeholder and startup goes on.
-                    serviceExePath = new Uri(ass.CodeBase).LocalPath;
-                    serviceExeVersion = ass.GetName().Version.ToString();
+                    serviceExePath = new Uri(assembly.CodeBase).LocalPath;
+                    serviceExeVersion = assembly.GetName().Version.ToString();
                 }
                 catch { }
 
@@ -260,8 +260,8 @@ namespace DSAServiceHelper
                             new EndpointAddress("net.pipe://localhost/dsatray/tray"));
                             using (trayCmd = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(sep))
                             {
-                                DSATrayCommunicationServiceProxy.ITray calculatorProxy = trayCmd.CreateChannel();
-                                calculatorProxy.Stop();
+                                DSATrayCommunicationServiceProxy.ITray trayProxy = trayCmd.CreateChannel();
+                                trayProxy.Stop();
                             }
                             exitcode = 0;
                         }
@@ -341,8 +341,8 @@ namespace DSAServiceHelper
                             new EndpointAddress("net.pipe://localhost/dsatray/tray"));
                             using (trayCmd = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(sep))
                             {
-                                DSATrayCommunicationServiceProxy.ITray calculatorProxy = trayCmd.CreateChannel();
-                                calculatorProxy.OpenFolderDialog();
+                                DSATrayCommunicationServiceProxy.ITray trayProxy = trayCmd.CreateChannel();
+                                trayProxy.OpenFolderDialog();
                             }
                             exitcode = 0;
                         }
@@ -385,8 +385,8 @@ namespace DSAServiceHelper
                             new EndpointAddress("net.pipe://localhost/dsatray/tray"));
                             using (trayCmd = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(sep))
                             {
-                                DSATrayCommunicationServiceProxy.ITray calculatorProxy = trayCmd.CreateChannel();
-                                calculatorProxy.RestartLogging();
+                                DSATrayCommunicationServiceProxy.ITray trayProxy = trayCmd.CreateChannel();
+                                trayProxy.RestartLogging();
                             }
                             exitcode = 0;
                         }
@@ -414,10 +414,10 @@ namespace DSAServiceHelper
                             int returnStatus = 0;
                             using (trayCmd = new ChannelFactory<DSATrayCommunicationServiceProxy.ITray>(sep))
                             {
-                                DSATrayCommunicationServiceProxy.ITray calculatorProxy = trayCmd.CreateChannel();
+                                DSATrayCommunicationServiceProxy.ITray trayProxy = trayCmd.CreateChannel();
 
                                 // This is a blocking call, takes 2-3 seconds
-                                returnStatus = calculatorProxy.UpdateLanguage();
+                                returnStatus = trayProxy.UpdateLanguage();
                             }
                             // The tray's return value is passed on as the exit code. A failed call
                             // keeps -1.
@@ -485,25 +485,25 @@ namespace DSAServiceHelper
                 NetNamedPipeBinding binding = new NetNamedPipeBinding();
                 EndpointAddress epa = new EndpointAddress("net.pipe://localhost/dsa/dsa");
 
-                DSACommunicationServiceProxy.InstallDetail tmp;
+                DSACommunicationServiceProxy.InstallDetail serviceDetail;
 
                 using (DSACommunicationServiceProxy.DsaClient client = new DSACommunicationServiceProxy.DsaClient(binding, epa))
                 {
-                    tmp = client.GetInstallDetail(updateId);
+                    serviceDetail = client.GetInstallDetail(updateId);
                 }
 
-                if (tmp != null)
+                if (serviceDetail != null)
                 {
                     return new InstallDetail()
                     {
-                        FileHash = tmp.FileHash,
-                        FileHashSha1 = tmp.FileHashSha1,
-                        FileName = tmp.FileName,
-                        FileSize = tmp.FileSize,
-                        FileUrl = tmp.FileUrl,
-                        FirstHardwareId = tmp.FirstHardwareId,
-                        FromIntegrationBridge = tmp.FromIntegrationBridge,
-                        InstallOptions = tmp.InstallOptions,
+                        FileHash = serviceDetail.FileHash,
+                        FileHashSha1 = serviceDetail.FileHashSha1,
+                        FileName = serviceDetail.FileName,
+                        FileSize = serviceDetail.FileSize,
+                        FileUrl = serviceDetail.FileUrl,
+                        FirstHardwareId = serviceDetail.FirstHardwareId,
+                        FromIntegrationBridge = serviceDetail.FromIntegrationBridge,
+                        InstallOptions = serviceDetail.InstallOptions,
                     };
                 }
             }
