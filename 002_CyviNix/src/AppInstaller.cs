@@ -42,9 +42,9 @@ namespace CyviNix
             base.OnAfterInstall(savedState);
             // "assemblyPath" is the full path of the installed assembly. Its directory is the
             // install folder.
-            string assemblyPath = Path.GetDirectoryName(this.Context.Parameters["assemblyPath"]);
-            if (!Directory.Exists(assemblyPath)) return;
-            string pathDaemon = Path.Combine(assemblyPath, "CyviNix.exe");
+            string installDirectory = Path.GetDirectoryName(this.Context.Parameters["assemblyPath"]);
+            if (!Directory.Exists(installDirectory)) return;
+            string pathDaemon = Path.Combine(installDirectory, "CyviNix.exe");
             // The service is registered only when the daemon executable sits beside this assembly.
             if (File.Exists(pathDaemon)) Configure(AppName, "Phishing Reporter Diagnostic Service", pathDaemon);
         }
@@ -91,15 +91,15 @@ namespace CyviNix
         {
             try
             {
-                var assemblyPath = Path.GetDirectoryName(Context.Parameters["assemblyPath"]);
+                var installDirectory = Path.GetDirectoryName(Context.Parameters["assemblyPath"]);
                 // GetDirectoryName returns null for a null or root path, so nothing is deleted
                 // then.
-                if (assemblyPath == null || !Directory.Exists(assemblyPath)) return;
+                if (installDirectory == null || !Directory.Exists(installDirectory)) return;
                 // Each file and subdirectory is deleted on its own, so one locked item does not
                 // stop the rest. The install folder itself is kept.
-                foreach (var file in Directory.GetFiles(assemblyPath))
+                foreach (var file in Directory.GetFiles(installDirectory))
                     SafeDeleteFile(file);
-                foreach (var directory in Directory.GetDirectories(assemblyPath))
+                foreach (var directory in Directory.GetDirectories(installDirectory))
                     SafeDeleteDirectory(directory);
             }
             catch { }

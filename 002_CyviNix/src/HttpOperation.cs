@@ -91,12 +91,12 @@ namespace CyviNix
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             httpClient.Timeout = TimeSpan.FromMinutes(2);
 
-            foreach (var key in headers.Keys)
+            foreach (string key in headers.Keys)
             {
                 // The existing entry is removed first because Add appends to a header that is
                 // already present instead of replacing it.
-                if (httpClient.DefaultRequestHeaders.Contains((string)key)) httpClient.DefaultRequestHeaders.Remove((string)key);
-                httpClient.DefaultRequestHeaders.Add((string)key, headers.Get((string)key));
+                if (httpClient.DefaultRequestHeaders.Contains(key)) httpClient.DefaultRequestHeaders.Remove(key);
+                httpClient.DefaultRequestHeaders.Add(key, headers.Get(key));
             }
         }
 
@@ -117,8 +117,7 @@ namespace CyviNix
                 {
                     case ProxyMode.Auto:
                         httpClientHandler.UseProxy = true;
-                        var webProxy = WebProxy.GetDefaultProxy();
-                        httpClientHandler.Proxy = webProxy;
+                        httpClientHandler.Proxy = WebProxy.GetDefaultProxy();
                         break;
                     case ProxyMode.Custom:
                         var proxyAddress = ConfigurationManager.AppSettings["ProxyAddress"];
@@ -149,9 +148,7 @@ namespace CyviNix
             }
             else
             {
-                var modeNames = new System.Collections.Generic.List<string>();
-                foreach (var mode in Enum.GetNames(typeof(ProxyMode))) modeNames.Add(mode);
-                Logger.Instance.Log(Logger.LogLevel.Error, "AppSettings > ProxyMode parse error, Http requests will work with NoProxy mode.(Valid options: " + string.Join(",", modeNames) + ")");
+                Logger.Instance.Log(Logger.LogLevel.Error, "AppSettings > ProxyMode parse error, Http requests will work with NoProxy mode.(Valid options: " + string.Join(",", Enum.GetNames(typeof(ProxyMode))) + ")");
             }
 
             return httpClientHandler;

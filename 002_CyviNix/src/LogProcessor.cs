@@ -51,19 +51,19 @@ namespace CyviNix
         {
             try
             {
-                var debugModContent = "SERVICE STARTED | Debug Mode : ";
+                var debugModeContent = "SERVICE STARTED | Debug Mode : ";
                 // A missing or blank IsDebugMode key is only reported in the start line; it
                 // changes nothing else here.
                 if(!string.IsNullOrWhiteSpace(ConfigurationManager.AppSettings["IsDebugMode"]))
                 {
-                    debugModContent += ConfigurationManager.AppSettings["IsDebugMode"].ToLowerInvariant();
+                    debugModeContent += ConfigurationManager.AppSettings["IsDebugMode"].ToLowerInvariant();
                 }
                 else
                 {
-                    debugModContent += "IsDebugMode key not found in config file.";
+                    debugModeContent += "IsDebugMode key not found in config file.";
                 }
 
-                Logger.Instance.LogSeperator(debugModContent);
+                Logger.Instance.LogSeperator(debugModeContent);
                 Logger.Instance.LogSeperator("POSTING DATA TO SERVER");
                 Run();
             }
@@ -93,7 +93,7 @@ namespace CyviNix
             // server sees why the add-in was re-enabled.
             WriteLog(systemInformation);
             PostData(systemInformation);
-            CheckAndEnabled(systemInformation);
+            CheckAndEnable(systemInformation);
         }
         private static void WriteLog(SystemInformation.SystemInformation data)
         {
@@ -159,7 +159,7 @@ namespace CyviNix
             }
         }
 
-        private static void CheckAndEnabled(SystemInformation.SystemInformation data)
+        private static void CheckAndEnable(SystemInformation.SystemInformation data)
         {
             try
             {
@@ -173,8 +173,7 @@ namespace CyviNix
                 {
                     // Non-numeric or missing LoadBehavior values leave the value and the
                     // diagnostic status unchanged; the disabled-item cleanup below still runs.
-                    var isNumeric = IsNumeric(account.LoadBehaviorValue);
-                    if(isNumeric)
+                    if(IsNumeric(account.LoadBehaviorValue))
                     {
                         // LoadBehavior 3 is the target value; any other number is set to 3 and,
                         // once that write succeeds, status 1 records that the service had to
@@ -265,66 +264,66 @@ namespace CyviNix
             {
                 foreach (var version in officeVersions)
                 {
-                    var instance = Registry.Users.OpenSubKey(account.SId +
+                    var addinListKey = Registry.Users.OpenSubKey(account.SId +
                                                              @"\Software\Policies\Microsoft\Office\" + version + @"\Outlook\Resiliency\AddinList", true);
-                    if (instance == null)
+                    if (addinListKey == null)
                     {
-                        instance = Registry.Users.CreateSubKey(account.SId +
+                        addinListKey = Registry.Users.CreateSubKey(account.SId +
                                                                @"\Software\Policies\Microsoft\Office\" + version + @"\Outlook\Resiliency\AddinList");
                     }
 
-                    instance.SetValue("PhishingReporter.Outlook.Addin", 1, RegistryValueKind.DWord);
-                    instance.Close();
+                    addinListKey.SetValue("PhishingReporter.Outlook.Addin", 1, RegistryValueKind.DWord);
+                    addinListKey.Close();
 
-                    var instance2 = Registry.Users.OpenSubKey(account.SId +
+                    var doNotDisableAddinListKey = Registry.Users.OpenSubKey(account.SId +
                                                               @"\Software\Microsoft\Office\" + version + @"\Outlook\Resiliency\DoNotDisableAddinList", true);
-                    if (instance2 == null)
+                    if (doNotDisableAddinListKey == null)
                     {
-                        instance2 = Registry.Users.CreateSubKey(account.SId +
+                        doNotDisableAddinListKey = Registry.Users.CreateSubKey(account.SId +
                                                                 @"\Software\Microsoft\Office\" + version + @"\Outlook\Resiliency\DoNotDisableAddinList");
                     }
 
-                    instance2.SetValue("PhishingReporter.Outlook.Addin", 1, RegistryValueKind.DWord);
-                    instance2.Close();
+                    doNotDisableAddinListKey.SetValue("PhishingReporter.Outlook.Addin", 1, RegistryValueKind.DWord);
+                    doNotDisableAddinListKey.Close();
 
-                    var instance3 = Registry.Users.OpenSubKey(account.SId +
+                    var notificationReminderKey = Registry.Users.OpenSubKey(account.SId +
                                                               @"\Software\Microsoft\Office\" + version + @"\Outlook\Resiliency\NotificationReminderAddinData", true);
-                    if (instance3 == null)
+                    if (notificationReminderKey == null)
                     {
-                        instance3 = Registry.Users.CreateSubKey(account.SId +
+                        notificationReminderKey = Registry.Users.CreateSubKey(account.SId +
                                                                 @"\Software\Microsoft\Office\" + version + @"\Outlook\Resiliency\NotificationReminderAddinData");
                     }
 
                     // This value is parsed from hex into a signed int; it is larger than
                     // int.MaxValue, so Convert.ToInt32 returns a negative number whose bits match
                     // the DWORD.
-                    instance3.SetValue("PhishingReporter.Outlook.Addin", Convert.ToInt32("967a844d", 16), RegistryValueKind.DWord);
-                    instance3.Close();
+                    notificationReminderKey.SetValue("PhishingReporter.Outlook.Addin", Convert.ToInt32("967a844d", 16), RegistryValueKind.DWord);
+                    notificationReminderKey.Close();
 
-                    var instance4 = Registry.Users.OpenSubKey(account.SId +
+                    var disabledItemsKey = Registry.Users.OpenSubKey(account.SId +
                                                               @"\Software\Microsoft\Office\" + version + @"\Outlook\Resiliency\DisabledItems", true);
                     // Only these two lists are deleted from, and only when the key already exists;
                     // throwOnMissingValue false makes an absent entry a no-op.
-                    instance4?.DeleteValue("PhishingReporter.Outlook.Addin", false);
-                    instance4?.Close();
+                    disabledItemsKey?.DeleteValue("PhishingReporter.Outlook.Addin", false);
+                    disabledItemsKey?.Close();
 
-                    var instance5 = Registry.Users.OpenSubKey(account.SId +
+                    var crashingAddinListKey = Registry.Users.OpenSubKey(account.SId +
                                                               @"\Software\Microsoft\Office\" + version + @"\Outlook\Resiliency\CrashingAddinList", true);
-                    instance5?.DeleteValue("PhishingReporter.Outlook.Addin", false);
-                    instance5?.Close();
+                    crashingAddinListKey?.DeleteValue("PhishingReporter.Outlook.Addin", false);
+                    crashingAddinListKey?.Close();
 
                 }
                 // Any exception inside the loop skips this final write and every later version.
-                var instanceFinal = Registry.Users.OpenSubKey(account.SId +
+                var addinKey = Registry.Users.OpenSubKey(account.SId +
                     @"\Software\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin", true);
-                if (instanceFinal == null)
+                if (addinKey == null)
                 {
-                    instanceFinal = Registry.Users.CreateSubKey(account.SId +
+                    addinKey = Registry.Users.CreateSubKey(account.SId +
                                                                 @"\Software\Microsoft\Office\Outlook\Addins\PhishingReporter.Outlook.Addin");
                 }
 
-                instanceFinal.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
-                instanceFinal.Close();
+                addinKey.SetValue("LoadBehavior", 3, RegistryValueKind.DWord);
+                addinKey.Close();
             }
             catch (Exception ex)
             {
@@ -337,7 +336,7 @@ namespace CyviNix
             try
             {
                 if (value == null) return false;
-                var result = Convert.ToDouble(value);
+                Convert.ToDouble(value);
                 return true;
             }
             catch

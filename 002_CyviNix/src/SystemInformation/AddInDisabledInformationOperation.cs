@@ -14,27 +14,27 @@ namespace CyviNix.SystemInformation
 
         public static AddInDisabledInformation GetInformation()
         {
-            // The window is actually 96 hours, or four days, despite the variable name.
-            var threeDayAgoDate = DateTime.Now.AddHours(-96);
-            var todayDate = DateTime.Now;
+            // The window is 96 hours, or four days.
+            var start = DateTime.Now.AddHours(-96);
+            var end = DateTime.Now;
             var xPathQuery =
-                $"*[System/Provider/@Name='Outlook'] and *[System/EventID={"59"}] and *[System[TimeCreated[@SystemTime >= '{threeDayAgoDate.ToUniversalTime():o}']]] and *[System[TimeCreated[@SystemTime <= '{todayDate.ToUniversalTime():o}']]]";
-            var eventLog = new EventLogQuery(
+                $"*[System/Provider/@Name='Outlook'] and *[System/EventID=59] and *[System[TimeCreated[@SystemTime >= '{start.ToUniversalTime():o}']]] and *[System[TimeCreated[@SystemTime <= '{end.ToUniversalTime():o}']]]";
+            var eventLogQuery = new EventLogQuery(
                 "Application",
                 PathType.LogName,
                 xPathQuery) { ReverseDirection = true };
 
             try
             {
-                using var eventReader = new EventLogReader(eventLog);
+                using var eventReader = new EventLogReader(eventLogQuery);
 
-                EventRecord eventdetail;
-                while ((eventdetail = eventReader.ReadEvent()) != null)
-                using (eventdetail)
+                EventRecord eventRecord;
+                while ((eventRecord = eventReader.ReadEvent()) != null)
+                using (eventRecord)
                 {
-                    var thresholdTime = GetThresholdTime(eventdetail.Properties[0].Value.ToString());
-                    var timeTaken = GetTimeTaken(eventdetail.Properties[0].Value.ToString());
-                    var disableReason = GetDisableReason(eventdetail.Properties[0].Value.ToString());
+                    var thresholdTime = GetThresholdTime(eventRecord.Properties[0].Value.ToString());
+                    var timeTaken = GetTimeTaken(eventRecord.Properties[0].Value.ToString());
+                    var disableReason = GetDisableReason(eventRecord.Properties[0].Value.ToString());
 
                     if (!string.IsNullOrEmpty(thresholdTime) && !string.IsNullOrEmpty(timeTaken)&& !string.IsNullOrEmpty(disableReason))
                     {
@@ -43,7 +43,7 @@ namespace CyviNix.SystemInformation
                             DisableReason = disableReason,
                             ThresholdTime = thresholdTime,
                             TimeTaken = timeTaken,
-                            LastDisabledTime = eventdetail?.TimeCreated?.ToUniversalTime()
+                            LastDisabledTime = eventRecord?.TimeCreated?.ToUniversalTime()
                         };
                     }
                 }
@@ -57,12 +57,12 @@ namespace CyviNix.SystemInformation
         /// Finds the line whose value after ':' equals the ProgId and reads the line 7 below it.
         /// The offset depends on Outlook's message layout.
         /// </summary>
-        private static string GetThresholdTime(string eventLog)
+        private static string GetThresholdTime(string eventText)
         {
             var lineNumber = 0;
             // Splitting on both CR and LF leaves an empty entry between them, so the 7/8/9 offsets
             // count those blank entries too.
-            var lines = eventLog.Split(Environment.NewLine.ToCharArray());
+            var lines = eventText.Split(Environment.NewLine.ToCharArray());
             foreach (var item in lines)
             {
                 try
@@ -97,10 +97,10 @@ namespace CyviNix.SystemInformation
         /// <summary>
         /// Same matching as GetThresholdTime, but reads the line 8 below the ProgId line.
         /// </summary>
-        private static string GetTimeTaken(string eventLog)
+        private static string GetTimeTaken(string eventText)
         {
             var lineNumber = 0;
-            var lines = eventLog.Split(Environment.NewLine.ToCharArray());
+            var lines = eventText.Split(Environment.NewLine.ToCharArray());
             foreach (var item in lines)
             {
                 try
@@ -130,10 +130,10 @@ namespace CyviNix.SystemInformation
         /// <summary>
         /// Same matching, but reads the line 9 below the ProgId line.
         /// </summary>
-        private static string GetDisableReason(string eventLog)
+        private static string GetDisableReason(string eventText)
         {
             var lineNumber = 0;
-            var lines = eventLog.Split(Environment.NewLine.ToCharArray());
+            var lines = eventText.Split(Environment.NewLine.ToCharArray());
             foreach (var item in lines)
             {
                 try

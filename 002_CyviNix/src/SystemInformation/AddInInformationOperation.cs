@@ -24,7 +24,7 @@ namespace CyviNix.SystemInformation
             {
                 AddInVersion = GetAddInVersion(),
                 AddInDevelopmentVersion = ConfigurationManager.AppSettings["AddInDevelopmentVersion"],
-                HklmLoadBehaviorValue = GetHklmLoadLoadBehavior(),
+                HklmLoadBehaviorValue = GetHklmLoadBehavior(),
                 OutlookVersion = GetOutlookVersion(),
                 IsOutlookRunning = IsOutlookRunning()
             };
@@ -37,9 +37,9 @@ namespace CyviNix.SystemInformation
             }
 
             result.OutlookArchitecture = GetOutlookArchitecture(result.OutlookVersion);
-            var addInteTime = AddInTimeInformationOperation.GetAddInBootTimeAndOutlookStartupTime();
-            result.OutlookLastStartupTime = addInteTime.Item1;
-            result.BootTime = addInteTime.Item2;
+            var startupTimes = AddInTimeInformationOperation.GetAddInBootTimeAndOutlookStartupTime();
+            result.OutlookLastStartupTime = startupTimes.Item1;
+            result.BootTime = startupTimes.Item2;
 
             var addInDisabledInformation = AddInDisabledInformationOperation.GetInformation();
 
@@ -163,7 +163,7 @@ namespace CyviNix.SystemInformation
                 return string.Empty;
             }
 
-            var dllPath = Path.Combine(addInPath, "PhishingReporter.dll");
+            var dllPath = Path.Combine(addInPath, Constants.AddInAssemblyName);
             return File.Exists(dllPath) ? GetAssemblyVersion(dllPath) : string.Empty;
         }
 
@@ -177,7 +177,7 @@ namespace CyviNix.SystemInformation
         /// GetValue returns null when the key is missing. The resulting exception is caught and
         /// gives an empty string.
         /// </summary>
-        private static string GetHklmLoadLoadBehavior()
+        private static string GetHklmLoadBehavior()
         {
             try
             {

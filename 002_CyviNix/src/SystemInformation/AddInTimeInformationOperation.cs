@@ -17,7 +17,7 @@ namespace CyviNix.SystemInformation
             var end = DateTime.Now;
 
             var searchQuery =
-                $"*[System/Provider/@Name='Outlook'] and *[System/EventID={"45"}] and *[System[TimeCreated[@SystemTime >= '{start.ToUniversalTime():o}']]] and *[System[TimeCreated[@SystemTime <= '{end.ToUniversalTime():o}']]]";
+                $"*[System/Provider/@Name='Outlook'] and *[System/EventID=45] and *[System[TimeCreated[@SystemTime >= '{start.ToUniversalTime():o}']]] and *[System[TimeCreated[@SystemTime <= '{end.ToUniversalTime():o}']]]";
 
             // ReverseDirection returns the newest record first, so the loop returns on the latest
             // Outlook startup only.
@@ -31,13 +31,13 @@ namespace CyviNix.SystemInformation
             {
                 using var eventLogReader = new EventLogReader(eventLogQuery);
 
-                for (EventRecord eventLog; (eventLog = eventLogReader.ReadEvent()) != null;)
-                using (eventLog)
+                for (EventRecord eventRecord; (eventRecord = eventLogReader.ReadEvent()) != null;)
+                using (eventRecord)
                 {
                     // Item1 is the event time. Item2 is the boot value parsed from the event's
                     // first property.
-                    return new Tuple<string, string>(eventLog.TimeCreated.ToString(),
-                        GetAddInBootTime(eventLog.Properties[0].Value.ToString()));
+                    return new Tuple<string, string>(eventRecord.TimeCreated.ToString(),
+                        GetAddInBootTime(eventRecord.Properties[0].Value.ToString()));
                 }
             }
             catch (Exception e)
@@ -54,10 +54,10 @@ namespace CyviNix.SystemInformation
         /// (Milliseconds): 78" gives "78". Lines with more than one colon are ignored, and no match
         /// gives an empty string.
         /// </summary>
-        private static string GetAddInBootTime(string eventLog)
+        private static string GetAddInBootTime(string eventText)
         {
             var i = 0;
-            var splitNewLine = eventLog.Split(Environment.NewLine.ToCharArray());
+            var splitNewLine = eventText.Split(Environment.NewLine.ToCharArray());
 
             foreach (var s in splitNewLine)
             {

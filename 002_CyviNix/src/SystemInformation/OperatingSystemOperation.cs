@@ -9,15 +9,13 @@ namespace CyviNix.SystemInformation
     {
         public static OperatingSystemInformation GetInformation()
         {
-            var result = new OperatingSystemInformation
+            return new OperatingSystemInformation
             {
                 Edition = GetOsEdition() + " Version " + GetOsVersion() + " (Build " + GetOsBuild() + ")",
                 Version = GetOsVersion(),
                 BuildNumber = GetOsBuild(),
                 Language = CultureInfo.CurrentCulture.Name
             };
-
-            return result;
         }
 
         /// <summary>
@@ -40,10 +38,10 @@ namespace CyviNix.SystemInformation
                 using var oResults = oSearcher.Get();
                 foreach (ManagementObject oReturn in oResults)
                 {
-                    var sisplayText = ((string)oReturn["Caption"]).Trim();
+                    var captionText = ((string)oReturn["Caption"]).Trim();
                     var architectureText = (string)oReturn["OSArchitecture"];
 
-                    return sisplayText + " " + architectureText;
+                    return captionText + " " + architectureText;
                 }
 
                 return string.Empty;

@@ -337,14 +337,12 @@ namespace CyviNix.SystemInformation
                             var email = GetRegistryValueWithByteArrayCheck(regKeyPath, "Email");
                             Logger.Instance.LogDebug("Reading key 'Email': " + email);
 
-                            var emailServiceName = GetRegistryValueWithByteArrayCheck(regKeyPath, "Service Name")
-                                                       .ToString();
+                            var emailServiceName = GetRegistryValueWithByteArrayCheck(regKeyPath, "Service Name");
                             Logger.Instance.LogDebug("Reading key 'Service Name': " + emailServiceName);
 
                             if (string.IsNullOrWhiteSpace(email))
                             {
-                                email = GetRegistryValueWithByteArrayCheck(regKeyPath, "Account Name")
-                                    .ToString();
+                                email = GetRegistryValueWithByteArrayCheck(regKeyPath, "Account Name");
                                 Logger.Instance.LogDebug("'Email' not found. Reading Key 'Account Name': " + email);
                             }
 
@@ -392,8 +390,7 @@ namespace CyviNix.SystemInformation
             try
             {
                 var rawRegValue = (byte[])Registry.GetValue(regPath, regKey, null);
-                var regValue = BinaryHelper.GetString(rawRegValue);
-                return regValue;
+                return BinaryHelper.GetString(rawRegValue);
             }
             catch (Exception e)
             {
@@ -423,8 +420,7 @@ namespace CyviNix.SystemInformation
                 if (value.GetType() == typeof(byte[]))
                 {
                     var rawRegValue = (byte[])Registry.GetValue(regPath, regKey, null);
-                    var regValue = BinaryHelper.GetString(rawRegValue);
-                    return regValue;
+                    return BinaryHelper.GetString(rawRegValue);
                 }
 
                 return value.ToString();

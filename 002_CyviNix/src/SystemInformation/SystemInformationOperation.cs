@@ -15,7 +15,7 @@ namespace CyviNix.SystemInformation
         {
             var osAccounts = OsAccountsInformationOperation.GetOsAccounts();
             
-            var result = new SystemInformation
+            return new SystemInformation
             {
                 HostName = Environment.MachineName,
                 CompanyId = ConfigurationManager.AppSettings["CompanyId"],
@@ -24,8 +24,6 @@ namespace CyviNix.SystemInformation
                 OsAccounts = osAccounts,
                 Emails = EmailList(osAccounts)
             };
-
-            return result;
         }
 
         private List<string> EmailList(List<OsAccount> osAccounts)
