@@ -6,11 +6,11 @@ namespace PhishingReporter
     public class AddInCacheRepository
     {
         private static AddInCacheRepository _instance;
-        private readonly List<AddInCache> _addInAccounts;
+        private readonly List<AddInCache> _addInCaches;
         private readonly object _lock = new object();
         private AddInCacheRepository()
         {
-            _addInAccounts = new List<AddInCache>();
+            _addInCaches = new List<AddInCache>();
         }
         public static AddInCacheRepository Instance => _instance ?? (_instance = new AddInCacheRepository());
 
@@ -22,7 +22,7 @@ namespace PhishingReporter
                 // does not deadlock, and the check and add stay atomic, keeping one entry per
                 // pair.
                 if (IsExist(email, investigationId)) return;
-                _addInAccounts.Add(new AddInCache {Email = email, InvestigationId = investigationId});
+                _addInCaches.Add(new AddInCache {Email = email, InvestigationId = investigationId});
             }
         }
 
@@ -35,7 +35,7 @@ namespace PhishingReporter
             {
                 // String == compares ordinally and case-sensitively, so addresses that differ only
                 // in case are separate entries.
-                return _addInAccounts.Find(p =>
+                return _addInCaches.Find(p =>
                     p.Email == email &&
                     p.InvestigationId == investigationId);
             }
@@ -45,7 +45,7 @@ namespace PhishingReporter
         {
             lock (_lock)
             {
-                var addInCache = _addInAccounts.Find(p =>
+                var addInCache = _addInCaches.Find(p =>
                     p.Email == email &&
                     p.InvestigationId == investigationId);
                 // An unknown pair is ignored, not reported.
@@ -60,7 +60,7 @@ namespace PhishingReporter
         {
             lock (_lock)
             {
-                return _addInAccounts.FirstOrDefault(p =>
+                return _addInCaches.FirstOrDefault(p =>
                     p.Email == email &&
                     p.InvestigationId == investigationId) != null;
             }
@@ -70,7 +70,7 @@ namespace PhishingReporter
         {
             lock (_lock)
             {
-                return _addInAccounts.ToList();
+                return _addInCaches.ToList();
             }
         }
 
@@ -81,7 +81,7 @@ namespace PhishingReporter
                 if (IsExist(email, investigationId))
                 {
                     // RemoveAll drops every entry with this pair.
-                    _addInAccounts.RemoveAll(x => x.Email == email && x.InvestigationId == investigationId);
+                    _addInCaches.RemoveAll(x => x.Email == email && x.InvestigationId == investigationId);
                 }
             }
         }

@@ -294,12 +294,12 @@ namespace PhishingReporter
         /// </summary>
         private static string GetTempDirectory()
         {
-            var _environmentPath = Path.Combine(AddInEnvironment.EnvironmentPath, "PhishingReporter");
-            if (!Directory.Exists(_environmentPath))
+            var tempDirectory = Path.Combine(AddInEnvironment.EnvironmentPath, "PhishingReporter");
+            if (!Directory.Exists(tempDirectory))
             {
-                Directory.CreateDirectory(_environmentPath);
+                Directory.CreateDirectory(tempDirectory);
             }
-            return _environmentPath;
+            return tempDirectory;
         }
     }
 }

@@ -38,7 +38,7 @@ namespace PhishingReporter.CrashButton
         {
             Report("CrashReport",
                 () => OutlookAccountsAndFolderAccessReporter.GetOutlookFolderAccessReport(1),
-                () => InvestigationReporter.GetOutlookFolderAccessReport(2));
+                () => InvestigationReporter.GetInvestigationReport(2));
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace PhishingReporter.CrashButton
         /// </summary>
         private static string _reportName = "INVESTIGATION TEST USING SUBJECT contains 'a' and LAST 1 MONTH";
 
-        public static string GetOutlookFolderAccessReport(int reportNum = 0)
+        public static string GetInvestigationReport(int reportNum = 0)
         {
             var sb = new StringBuilder();
 
@@ -74,31 +74,31 @@ namespace PhishingReporter.CrashButton
             // have only minute precision.
             string restriction =
                 $"([ReceivedTime]<=\"{DateTime.Now.AddDays(1):g}\" AND [ReceivedTime]>=\"{DateTime.Now.AddMonths(-1):g}\")";
-            Microsoft.Office.Interop.Outlook.Items itms = folder.Items.Restrict(restriction);
+            Microsoft.Office.Interop.Outlook.Items items = folder.Items.Restrict(restriction);
 
-            int cnt = itms.Count;
+            int itemCount = items.Count;
 
             sb.AppendLine("Started scanning folder " + folder.Name);
 
             int resultCount = 0;
 
-            for (int u = 1; u <= cnt; u++)
+            for (int index = 1; index <= itemCount; index++)
             {
-                var itm = itms[u] as Microsoft.Office.Interop.Outlook.MailItem;
-                if (itm != null)
+                var mailItem = items[index] as Microsoft.Office.Interop.Outlook.MailItem;
+                if (mailItem != null)
                 {
                     // Pauses one second at every 500th position, but only when the item at that
                     // position is a mail item. Items of other kinds are skipped and never counted.
-                    if ((u % 500) == 0)
+                    if ((index % 500) == 0)
                     {
                         System.Threading.Thread.Sleep(1000);
                     }
 
                     try
                     {
-                        if (itm.Subject != null)
+                        if (mailItem.Subject != null)
                         {
-                            if (itm.Subject.IndexOf("a", StringComparison.InvariantCultureIgnoreCase) > -1)
+                            if (mailItem.Subject.IndexOf("a", StringComparison.InvariantCultureIgnoreCase) > -1)
                             {
                                 resultCount++;
                             }
@@ -117,7 +117,7 @@ namespace PhishingReporter.CrashButton
                     {
                         // Runs whether or not reading the subject threw, so each mail item is
                         // released once.
-                        ComHelper.ReleaseComObject(itm);
+                        ComHelper.ReleaseComObject(mailItem);
                     }
                 }
             }

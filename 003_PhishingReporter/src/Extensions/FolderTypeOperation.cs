@@ -5,16 +5,16 @@ namespace PhishingReporter.Extensions
 {
     public static class FolderTypeOperation
     {
-        private static readonly Dictionary<string, FolderType> Handler;
+        private static readonly Dictionary<string, FolderType> FolderTypesByName;
 
         static FolderTypeOperation()
         {
             // A static constructor runs once, so the check always finds the field unset.
-            if (IsHandlerNull())
+            if (IsFolderTypesByNameNull())
             {
                 // English and Turkish default folder names. Keys are matched case-sensitively, and
                 // each language needs its own entry.
-                Handler = new Dictionary<string, FolderType>
+                FolderTypesByName = new Dictionary<string, FolderType>
                 {
                     { "Inbox", FolderType.Inbox },
                     { "Gelen Kutusu", FolderType.Inbox },
@@ -37,12 +37,12 @@ namespace PhishingReporter.Extensions
         public static FolderType GetFolderType(string folderName)
         {
             //folder name english or another language and turn to custom FolderType
-            return !Handler.TryGetValue(folderName, out FolderType type) ? FolderType.Others : type;
+            return !FolderTypesByName.TryGetValue(folderName, out FolderType type) ? FolderType.Others : type;
         }
 
-        private static bool IsHandlerNull()
+        private static bool IsFolderTypesByNameNull()
         {
-            return Handler == null;
+            return FolderTypesByName == null;
         }
     }
 }

@@ -38,11 +38,11 @@ namespace PhishingReporter.Extensions
         /// Blank or whitespace-only strings come back unchanged. A count larger than the length
         /// makes Remove throw.
         /// </summary>
-        public static string RemoveLastChar(this string value, int defaultLastCharLength = 1)
+        public static string RemoveLastChar(this string value, int count = 1)
         {
             if (!IsNullOrWhitespace(value))
             {
-                value = value.Remove(value.Length - defaultLastCharLength, defaultLastCharLength);
+                value = value.Remove(value.Length - count, count);
             }
 
             return value;
@@ -52,11 +52,11 @@ namespace PhishingReporter.Extensions
         /// Blank strings come back unchanged. The parameter count is taken from the start, not the
         /// end.
         /// </summary>
-        public static string RemoveFirstChar(this string value, int defaultLastCharLength = 1)
+        public static string RemoveFirstChar(this string value, int count = 1)
         {
             if (!IsNullOrWhitespace(value))
             {
-                value = value.Remove(0, defaultLastCharLength);
+                value = value.Remove(0, count);
             }
 
             return value;

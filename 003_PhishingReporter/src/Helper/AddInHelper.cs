@@ -24,12 +24,12 @@ namespace PhishingReporter.Helper
 
                     if (feature.Contains('<') && (feature.Contains('>')))
                     {
-                        bool temp = false;
+                        bool isInsideBrackets = false;
                         foreach (char c in feature)
                         {
                             if (c == '<')
                             {
-                                temp = true;
+                                isInsideBrackets = true;
                                 continue;
                             }
                             if (c == '>')
@@ -41,7 +41,7 @@ namespace PhishingReporter.Helper
 
                                 break;
                             }
-                            if (temp)
+                            if (isInsideBrackets)
                             {
                                 headerItem += c.ToString();
                             }
@@ -65,7 +65,7 @@ namespace PhishingReporter.Helper
         public static string StringEscapeControl(string content)
         {
             // "\r\n" is replaced before the single '\r' and '\n', so a CRLF becomes one space
-            // rather than two. Quotes and "/" are removed outright, not replaced with a space.
+            // rather than two. Apostrophes and "/" are removed outright, not replaced with a space.
             content = content.Replace('\t', ' ').Replace("\r\n", " ").Replace('"', ' ').Replace('\\', ' ').Replace('\r', ' ').Replace('\n', ' ').Replace("'", "").Replace("%20", " ").Replace("/", "");
             return content;
         }

@@ -20,8 +20,8 @@ namespace PhishingReporter.Helper
 
             // Reads the size through the COM FileSystemObject instead of FileInfo. The result is
             // cast to long.
-            dynamic shell = Activator.CreateInstance(Type.GetTypeFromProgID("Scripting.FileSystemObject"));            
-            return (long)shell.GetFile(path).size;
+            dynamic fileSystem = Activator.CreateInstance(Type.GetTypeFromProgID("Scripting.FileSystemObject"));            
+            return (long)fileSystem.GetFile(path).size;
         }
 
         public static bool HasLogFolderWritePermission(string path)

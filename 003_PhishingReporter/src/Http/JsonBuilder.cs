@@ -25,7 +25,7 @@ namespace PhishingReporter.Http
         /// <summary>
         /// UTF-8 body labelled application/json for HttpClient.
         /// </summary>
-        public static StringContent ToJsonString(BaseRequest request)
+        public static StringContent ToJsonContent(BaseRequest request)
         {
             return new StringContent(SerializeToJsonString(request), Encoding.UTF8, "application/json");
         }

@@ -41,7 +41,7 @@ namespace PhishingReporter.Http
                 // each time and the socket is released on dispose.
                 using (var httpClient = new HttpClient(GetHttpClientHandler()))
                 {
-                    CertificateValidationCallback();
+                    ConfigureServicePointManager();
 
                     httpClient.Timeout = TimeSpan.FromMinutes(2);
                     SetHttpHeaders(headers, httpClient);
@@ -92,12 +92,12 @@ namespace PhishingReporter.Http
 
                 using (var httpClient = new HttpClient(GetHttpClientHandler()))
                 {
-                    CertificateValidationCallback();
+                    ConfigureServicePointManager();
 
                     httpClient.Timeout = TimeSpan.FromMinutes(2D);
                     SetHttpHeaders(headers, httpClient);
 
-                    var postData = JsonBuilder.ToJsonString(request);
+                    var postData = JsonBuilder.ToJsonContent(request);
                     // Reading the content once for logging is possible because string content
                     // buffers its bytes and can still be sent afterwards.
                     var postDataString = postData.ReadAsStringAsync().Result;
@@ -139,7 +139,7 @@ namespace PhishingReporter.Http
                 // the other verbs.
                 using (var httpClient = new HttpClient(GetHttpClientHandler()))
                 {
-                    CertificateValidationCallback();
+                    ConfigureServicePointManager();
 
                     SetHttpHeaders(headers, httpClient);
                     
@@ -147,7 +147,7 @@ namespace PhishingReporter.Http
                     // by hand and sent with SendAsync.
                     var requestMessage = new HttpRequestMessage
                     {
-                        Content = JsonBuilder.ToJsonString(request),
+                        Content = JsonBuilder.ToJsonContent(request),
                         Method = HttpMethod.Delete,
                         RequestUri = new Uri(url)
                     };
@@ -189,12 +189,12 @@ namespace PhishingReporter.Http
 
                 using (var httpClient = new HttpClient(GetHttpClientHandler()))
                 {
-                    CertificateValidationCallback();
+                    ConfigureServicePointManager();
 
                     httpClient.Timeout = TimeSpan.FromMinutes(2D);
                     SetHttpHeaders(headers, httpClient);
 
-                    var postData = JsonBuilder.ToJsonString(request);
+                    var postData = JsonBuilder.ToJsonContent(request);
                     var postDataString = postData.ReadAsStringAsync().Result;
                     Logger.LogDebug("PUT Request (" + logRequestKey + ") to url : " + url + " data : " + postDataString);
 
@@ -237,12 +237,12 @@ namespace PhishingReporter.Http
 
                 using (var httpClient = new HttpClient(GetHttpClientHandler()))
                 {
-                    CertificateValidationCallback();
+                    ConfigureServicePointManager();
 
                     httpClient.Timeout = TimeSpan.FromMinutes(2D);
                     SetHttpHeaders(headers, httpClient);
 
-                    var stringData = JsonBuilder.ToJsonString(request);
+                    var stringData = JsonBuilder.ToJsonContent(request);
                     // Clearing CharSet drops the charset parameter from the JSON part's
                     // Content-Type inside the form.
                     stringData.Headers.ContentType.CharSet = string.Empty;
@@ -251,9 +251,7 @@ namespace PhishingReporter.Http
 
                     using (var formDataContent = new MultipartFormDataContent())
                     {
-                        // The interpolation yields the quoted name "Data", matching the quoted
-                        // "File" name below.
-                        formDataContent.Add(stringData, string.Format($"\"{"Data"}\""));
+                        formDataContent.Add(stringData, "\"Data\"");
 
                         // A null or empty array sends the JSON part alone, with no file part.
                         if (emailFileAsByteArray != null && emailFileAsByteArray.Length > 0)
@@ -341,7 +339,7 @@ namespace PhishingReporter.Http
 
         }
 
-        private static void CertificateValidationCallback()
+        private static void ConfigureServicePointManager()
         {
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;

@@ -31,7 +31,7 @@ namespace PhishingReporter.Modules.Action
         /// <returns>List of the Update action status dto for delete action result</returns>
         public List<UpdateActionStatus> Process(List<DeleteActionDto> actions)
         {
-            var namespace_ = AddinModule.CurrentInstance.OutlookApp.Session;
+            var outlookNamespace = AddinModule.CurrentInstance.OutlookApp.Session;
             var actionStatusList = new List<UpdateActionStatus>();
             
             try
@@ -41,7 +41,7 @@ namespace PhishingReporter.Modules.Action
                     try
                     {
                         string errorMsg = null;
-                        var item = namespace_.GetItemFromID(action.EmailId);
+                        var item = outlookNamespace.GetItemFromID(action.EmailId);
 
                         if (item == null)
                         {
@@ -125,7 +125,7 @@ namespace PhishingReporter.Modules.Action
                         {
                             // Stays empty when the move fails, so the backend receives
                             // CompletedWithError with an empty NewEmailId in that case.
-                            var movedListId = string.Empty;
+                            var movedEntryId = string.Empty;
                             try
                             {
                                 if (_enterpriseVaultService.IsEnterpriseVaultEnabled() &&
@@ -139,7 +139,7 @@ namespace PhishingReporter.Modules.Action
                                         .OlDefaultFolders.olFolderDeletedItems)) as Microsoft.Office.Interop.Outlook.MailItem;
                                 // A null from the cast throws here, and the handler below logs it
                                 // while keeping the empty ID.
-                                movedListId = movedMailItem.EntryID;
+                                movedEntryId = movedMailItem.EntryID;
                             }
                             catch (Exception e)
                             {
@@ -155,7 +155,7 @@ namespace PhishingReporter.Modules.Action
                                 InvestigationId = action.InvestigationId,
                                 Status = errorMsg == null ? ActionStatus.Completed : ActionStatus.CompletedWithError,
                                 ErrorMsg = errorMsg,
-                                NewEmailId = movedListId
+                                NewEmailId = movedEntryId
                             });
 
                             if (mailItem != null)
@@ -183,8 +183,8 @@ namespace PhishingReporter.Modules.Action
             }
             finally
             {
-                if (namespace_ != null)
-                    ComHelper.ReleaseComObject(namespace_);
+                if (outlookNamespace != null)
+                    ComHelper.ReleaseComObject(outlookNamespace);
             }
         }
     }

@@ -34,7 +34,7 @@ namespace PhishingReporter.Modules.Action
         {
             // The session is released in the finally block below, after every action has been
             // handled.
-            var namespace_ = AddinModule.CurrentInstance.OutlookApp.Session;
+            var outlookNamespace = AddinModule.CurrentInstance.OutlookApp.Session;
             var actionStatusList = new List<UpdateActionStatus>();
 
             try
@@ -45,7 +45,7 @@ namespace PhishingReporter.Modules.Action
                     {
                         // GetItemFromID throws when the entry ID is unknown, so a missing mail
                         // usually ends in CompletedWithError rather than ItemNotFound.
-                        var item = namespace_.GetItemFromID(action.EmailId);
+                        var item = outlookNamespace.GetItemFromID(action.EmailId);
 
                         if (item == null)
                         {
@@ -126,17 +126,17 @@ namespace PhishingReporter.Modules.Action
                                 var deletedItemList = deletedItems.Items;
                                 // Matches on the moved item's entry ID, so only the moved mail is
                                 // deleted; the scan stops there.
-                                foreach (var newMailItem in deletedItemList)
+                                foreach (var deletedItem in deletedItemList)
                                 {
-                                    if (newMailItem is Microsoft.Office.Interop.Outlook.MailItem newMail &&
-                                        newMail.EntryID == movedEntryId)
+                                    if (deletedItem is Microsoft.Office.Interop.Outlook.MailItem deletedMail &&
+                                        deletedMail.EntryID == movedEntryId)
                                     {
-                                        newMail.Delete();
+                                        deletedMail.Delete();
                                         isActionStatusComplated = true;
-                                        ComHelper.ReleaseComObject(newMail);
+                                        ComHelper.ReleaseComObject(deletedMail);
                                         break;
                                     }
-                                    ComHelper.ReleaseComObject(newMailItem);
+                                    ComHelper.ReleaseComObject(deletedItem);
                                 }
                                 ComHelper.ReleaseComObjects(deletedItemList, deletedItems);
                             }
@@ -231,7 +231,7 @@ namespace PhishingReporter.Modules.Action
             }
             finally
             {
-                ComHelper.ReleaseComObject(namespace_);
+                ComHelper.ReleaseComObject(outlookNamespace);
             }
         }
     }

@@ -217,22 +217,21 @@ namespace PhishingReporter.Modules.EmailNotifier
         public string GetOutlookRootUser()
         {
             var accounts = AddinModule.CurrentInstance.OutlookApp.Session?.Accounts;
-            var retval = "";
-            retval = AddinModule.CurrentInstance.OutlookApp.Session.CurrentUser.Name;
-            if (!retval.IsValidEmail())
+            var rootUser = AddinModule.CurrentInstance.OutlookApp.Session.CurrentUser.Name;
+            if (!rootUser.IsValidEmail())
             {
-                retval = AddinModule.CurrentInstance.OutlookApp.Session.CurrentUser.Address;
-                if (!retval.IsValidEmail())
+                rootUser = AddinModule.CurrentInstance.OutlookApp.Session.CurrentUser.Address;
+                if (!rootUser.IsValidEmail())
                 {
                     foreach (Account account in accounts)
                     {
-                        retval = account.EmailAddress();
+                        rootUser = account.EmailAddress();
                         break;
                     }
                 }
             }
 
-            return retval;
+            return rootUser;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace PhishingReporter.Modules.EmailNotifier
 
                 // This stays true unless the mail is a simulation; when it is false the report is
                 // still sent, but no information mail goes out.
-                bool isSimulationEmailReport = true;
+                bool shouldSendInformationMail = true;
                 if (AppSettings.IsSendSimulationMails)
                 {
                     var isSimulationEmail = IsSimulationEmail(buildResult.NotifyEmailRequest);
@@ -51,7 +51,7 @@ namespace PhishingReporter.Modules.EmailNotifier
                     if (isSimulationEmail)
                     {
                         MsgBox.ShowOk(AppSettings.SimulationMailMessage.IsNullOrWhitespace() ? "It is a phishing simulation email. Thanks for reporting." : AppSettings.SimulationMailMessage);
-                        isSimulationEmailReport = false;
+                        shouldSendInformationMail = false;
                         Logger.LogDebug("Email Notification Process : Is Simulation Email : True");
                     }
                 }
@@ -70,7 +70,7 @@ namespace PhishingReporter.Modules.EmailNotifier
 
                         if (result)
                         {
-                            if (isSimulationEmailReport)
+                            if (shouldSendInformationMail)
                             {
                                 SendInformationMail(buildResult.NotifyEmailRequest);
                             }
@@ -98,7 +98,7 @@ namespace PhishingReporter.Modules.EmailNotifier
 
                             if (result)
                             {
-                                if (isSimulationEmailReport)
+                                if (shouldSendInformationMail)
                                 {
                                     SendInformationMail(buildResult.NotifyEmailRequest);
                                 }
@@ -120,7 +120,7 @@ namespace PhishingReporter.Modules.EmailNotifier
                 // Reached when deletion is off or the user answered No.
                 if (Send(buildResult))
                 {
-                    if (isSimulationEmailReport)
+                    if (shouldSendInformationMail)
                     {
                         SendInformationMail(buildResult.NotifyEmailRequest);
                     }
@@ -185,7 +185,7 @@ namespace PhishingReporter.Modules.EmailNotifier
                 }
 
                 Logger.LogDebug("Retrieving sending account : " + email.Email);
-                var emailAccount = FindAccounts(email.Email);
+                var emailAccount = FindAccount(email.Email);
                 if (emailAccount == null)
                 {
                     Logger.LogDebug("Could not find account in Outlook : " + email.Email);
@@ -228,13 +228,13 @@ namespace PhishingReporter.Modules.EmailNotifier
                 var headersString = string.Join(", ",
                     email.Headers.Select(item => item.Key + " : " + item.Value));
 
-                var mStrm = new MemoryStream(Encoding.UTF8.GetBytes(headersString));
+                var headersStream = new MemoryStream(Encoding.UTF8.GetBytes(headersString));
                 // A fixed file name, so it is overwritten on each report; it is deleted after the
                 // Send, or in the catch below when that fails.
                 var headersFilePath = AppSettings.TempFilePath + "\\headers.txt";
                 using (var fileStream = new FileStream(headersFilePath, FileMode.Create, FileAccess.Write))
                 {
-                    mStrm.WriteTo(fileStream);
+                    headersStream.WriteTo(fileStream);
                 }
 
                 // Attaches the reported mail as an item, shown under its subject stripped of
@@ -263,7 +263,7 @@ namespace PhishingReporter.Modules.EmailNotifier
         /// <summary>
         /// Compares addresses exactly, case-sensitive; returns the first match or null.
         /// </summary>
-        private Account FindAccounts(string email)
+        private Account FindAccount(string email)
         {
             foreach (Account account in AddinModule.CurrentInstance.OutlookApp.Session?.Accounts)
             {

@@ -27,22 +27,22 @@ namespace PhishingReporter.Modules.Investigation
         private readonly Timer _timer;
         private bool _isStopped;
         private bool _isFinished;
-        private string _accountDisplayName;
+        private string _accountEmail;
 
         /// <summary>
-        /// The timer is in milliseconds, as System.Timers.Timer takes. Its Elapsed handler runs on
+        /// The interval is in milliseconds, as System.Timers.Timer takes. Its Elapsed handler runs on
         /// a thread-pool thread, while the scan runs alongside on the calling thread.
         /// </summary>
-        public Investigation(Account account, int timer)
+        public Investigation(Account account, int interval)
         {
             _account = account;
-            _accountDisplayName = account.EmailAddress();
+            _accountEmail = account.EmailAddress();
             _searchMailCount = new SearchMailCount();
 
             _service = new InvestigationRestService();
 
-            _timer = new Timer(timer);
-            // The display name is cached in the constructor so the timer thread can build its
+            _timer = new Timer(interval);
+            // The address is cached in the constructor so the timer thread can build its
             // request from a plain string rather than calling the account.
             _timer.Elapsed += (sender, args) =>
             {
@@ -68,8 +68,8 @@ namespace PhishingReporter.Modules.Investigation
 
                 Logger.LogInfo($"Investigation dates from API, Start Date : {filter.StartDate} End Date : {filter.EndDate}");
 
-                var outlookRootAccount = _account.DeliveryStore.GetRootFolder();
-                if (outlookRootAccount == null)
+                var rootFolder = _account.DeliveryStore.GetRootFolder();
+                if (rootFolder == null)
                 {
                     return;
                 }
@@ -98,7 +98,7 @@ namespace PhishingReporter.Modules.Investigation
                 Logger.LogDebug($"Account : {_account.EmailAddress()} - Calculate started at {DateTime.UtcNow} (UTC)");
                 // Counts run before CreateInvestigationUser so the server gets the totals first,
                 // and before the timer starts so no progress is sent ahead of the user record.
-                CalculateEmailCount(outlookRootAccount);
+                CalculateEmailCount(rootFolder);
 
                 Logger.LogDebug($"Account : {_account.EmailAddress()} - Calculate ended at {DateTime.UtcNow} (UTC)");
 
@@ -114,7 +114,7 @@ namespace PhishingReporter.Modules.Investigation
                 Logger.LogDebug($"Account : {_account.EmailAddress()} - Scan started at {DateTime.UtcNow} (UTC)");
                 _timer.Start();
 
-                ScanFolder(outlookRootAccount);
+                ScanFolder(rootFolder);
                 // Set before the final progress call so a concurrent timer tick skips, keeping the
                 // last count from being sent twice.
                 _isFinished = true;
@@ -243,7 +243,7 @@ namespace PhishingReporter.Modules.Investigation
                             // is one, since a stub mail holds only a shortcut.
                             var aMail = searchResult.EnterpriseVaultMailItem != null ? searchResult.EnterpriseVaultMailItem : mail;
 
-                            if (searchResult.InvestigationFilterTaglist.Count > 0)
+                            if (searchResult.InvestigationFilterTagList.Count > 0)
                             {
                                 var investigationResult = new InvestigationResultRequest
                                 {
@@ -259,7 +259,7 @@ namespace PhishingReporter.Modules.Investigation
                                     Subject = mail.Subject,
                                     AttachmentCount = aMail.Attachments.Count,
                                     ReceivedTime = mail.ReceivedTime,
-                                    InvestigationFilterTagList = searchResult.InvestigationFilterTaglist
+                                    InvestigationFilterTagList = searchResult.InvestigationFilterTagList
                                 };
 
                                 var recipients = mail.GetRecipients(false);
@@ -330,7 +330,7 @@ namespace PhishingReporter.Modules.Investigation
                 {
                     InvestigationId = _filter.InvestigationId,
                     InvestigationScanTypeId = _filter.InvestigationScanTypeId,
-                    Email = _accountDisplayName,
+                    Email = _accountEmail,
                     AnalyzedMailCount = _searchMailCount.AnalyzedMailCount
                 });
             }
@@ -353,12 +353,12 @@ namespace PhishingReporter.Modules.Investigation
                     return;
                 }
 
-                if (!AddInCacheRepository.Instance.IsExist(_accountDisplayName, _filter.InvestigationId))
+                if (!AddInCacheRepository.Instance.IsExist(_accountEmail, _filter.InvestigationId))
                 {
                     return;
                 }
 
-                if (AddInCacheRepository.Instance.GetItem(_accountDisplayName, _filter.InvestigationId).IsStopped)
+                if (AddInCacheRepository.Instance.GetItem(_accountEmail, _filter.InvestigationId).IsStopped)
                 {
                     _isStopped = true;
                 }

@@ -33,13 +33,13 @@ namespace PhishingReporter.Modules.Search
         public MailSearchResult Search(MailItem mail, InvestigationDto filters)
         {
             var mailSearchResult = new MailSearchResult();
-            mailSearchResult.InvestigationFilterTaglist = new List<InvestigationFilterTag>();
+            mailSearchResult.InvestigationFilterTagList = new List<InvestigationFilterTag>();
             
             // Headers are read from the original mail even when an archived copy is fetched below.
             if (filters.Headers.Count > 0)
             {
                 var headerMatches = _headerSearchProcessor.Search(mail, filters.Headers);
-                mailSearchResult.InvestigationFilterTaglist.AddRange(headerMatches);
+                mailSearchResult.InvestigationFilterTagList.AddRange(headerMatches);
             }
 
             // The archive download happens only when body or attachment filters exist, because
@@ -62,13 +62,13 @@ namespace PhishingReporter.Modules.Search
             if (filters.Bodies.Count > 0)
             {
                 var bodyMatches = _bodySearchProcessor.Search(mailItemToUse, filters.Bodies);
-                mailSearchResult.InvestigationFilterTaglist.AddRange(bodyMatches);
+                mailSearchResult.InvestigationFilterTagList.AddRange(bodyMatches);
             }
 
             if (filters.Attachments.Count > 0)
             {
                 var attachmentMatches = _attachmentSearchProcessor.Search(mailItemToUse, filters.Attachments);
-                mailSearchResult.InvestigationFilterTaglist.AddRange(attachmentMatches);
+                mailSearchResult.InvestigationFilterTagList.AddRange(attachmentMatches);
             }
 
             return mailSearchResult;

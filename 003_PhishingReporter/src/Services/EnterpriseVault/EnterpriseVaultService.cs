@@ -78,10 +78,9 @@ namespace PhishingReporter.Services.EnterpriseVault
         /// <returns></returns>
         public bool IsMailStoredOnEnterpriseVault(MailItem mailItem)
         {
-            // Reads the raw transport message headers; an archived message carries the archive
-            // marker there.
-            var headers = mailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x001A001E");
-            if (headers.ToString().Contains("EnterpriseVault")) return true;
+            // Reads the message class; an archived message's class carries the archive marker.
+            var messageClass = mailItem.PropertyAccessor.GetProperty("http://schemas.microsoft.com/mapi/proptag/0x001A001E");
+            if (messageClass.ToString().Contains("EnterpriseVault")) return true;
             else return false;
         }
 
@@ -170,11 +169,11 @@ namespace PhishingReporter.Services.EnterpriseVault
 
             // Authenticates with the signed-in Windows user's credentials through the system
             // proxy; a failed download throws to the caller.
-            using (WebClient mClient = new WebClient())
+            using (WebClient webClient = new WebClient())
             {
-                mClient.UseDefaultCredentials = true;
-                mClient.Proxy = WebProxy.GetDefaultProxy();
-                mClient.DownloadFile(url, filePath);
+                webClient.UseDefaultCredentials = true;
+                webClient.Proxy = WebProxy.GetDefaultProxy();
+                webClient.DownloadFile(url, filePath);
             }
             // The caller owns the file; this method never deletes it.
             return filePath;

@@ -30,8 +30,8 @@ namespace PhishingReporter.Services.EnterpriseVault
 
         public void Block()
         {
-            bool Start = true;
-            while (Start)
+            bool isBlocking = true;
+            while (isBlocking)
             {
                 Thread.Sleep(1000);
             }
@@ -89,8 +89,8 @@ namespace PhishingReporter.Services.EnterpriseVault
                 {
                     // A subfolder that is not a Folder arrives as null, and the accessibility
                     // check at the top of the method will then throw.
-                    var subFolders = folders[i] as Folder;
-                    ScanFolder(subFolders, displayName);
+                    var subFolder = folders[i] as Folder;
+                    ScanFolder(subFolder, displayName);
                 }
             }
         }

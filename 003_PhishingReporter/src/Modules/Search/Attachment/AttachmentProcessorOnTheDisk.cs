@@ -81,7 +81,7 @@ namespace PhishingReporter.Modules.Search.Attachment
         {
             if (!_isFileExist) return string.Empty;
 
-            using (var md5 = new SHA512CryptoServiceProvider())
+            using (var sha512 = new SHA512CryptoServiceProvider())
             {
                 try
                 {
@@ -91,7 +91,7 @@ namespace PhishingReporter.Modules.Search.Attachment
                         {
                             return string.Empty;
                         }
-                        byte[] data = md5.ComputeHash(fileStream);
+                        byte[] data = sha512.ComputeHash(fileStream);
                         fileStream.Close();
                         return GetHashData(data);
                     }
@@ -124,8 +124,7 @@ namespace PhishingReporter.Modules.Search.Attachment
         /// </summary>
         private static string GetHashData(byte[] data)
         {
-            var result = BitConverter.ToString(data).Replace("-", "");
-            return result;
+            return BitConverter.ToString(data).Replace("-", "");
         }
     }
 }

@@ -53,8 +53,8 @@ namespace PhishingReporter.Modules.Search.Attachment
             {
                 using (SHA512 sha512 = SHA512.Create())
                 {
-                    byte[] getHash = sha512.ComputeHash(_content);
-                    return GetStringFromHash(getHash);
+                    byte[] hash = sha512.ComputeHash(_content);
+                    return GetStringFromHash(hash);
                 }
             }
             catch
@@ -70,9 +70,9 @@ namespace PhishingReporter.Modules.Search.Attachment
         private static string GetStringFromHash(byte[] hash)
         {
             StringBuilder result = new StringBuilder();
-            foreach (byte items in hash)
+            foreach (byte hashByte in hash)
             {
-                result.Append(items.ToString("X2"));
+                result.Append(hashByte.ToString("X2"));
             }
 
             return result.ToString().ToUpper();

@@ -22,11 +22,11 @@ namespace PhishingReporter.Modules.Search.Attachment
         /// One attachment processor is reused for every attachment; SetAttachment repoints it
         /// before each size or hash read.
         /// </summary>
-        private readonly IAttachmentProcessor _attachmentProcess;
+        private readonly IAttachmentProcessor _attachmentProcessor;
 
         public AttachmentSearchProcessor()
         {
-            _attachmentProcess = AttachmentProcessorFactory.CreateAttachmentProcessor();
+            _attachmentProcessor = AttachmentProcessorFactory.CreateAttachmentProcessor();
         }
 
         /// <summary>
@@ -110,12 +110,12 @@ namespace PhishingReporter.Modules.Search.Attachment
                         // Each pass of the inner loop fetches its own attachment reference so it
                         // can release it in the finally without touching the next filter's copy.
                         var attachment = attachmentList[i];
-                        _attachmentProcess.SetAttachment(attachment);
+                        _attachmentProcessor.SetAttachment(attachment);
 
                         try
                         {
-                            Logger.LogDebug($"Attachment-Size | Subject : | {Mail.Subject} | Filter : | {f.Size} Real : | {_attachmentProcess.GetSize()} | Match : {f.Size == _attachmentProcess.GetSize()}");
-                            if (f.Size == _attachmentProcess.GetSize())
+                            Logger.LogDebug($"Attachment-Size | Subject : | {Mail.Subject} | Filter : | {f.Size} Real : | {_attachmentProcessor.GetSize()} | Match : {f.Size == _attachmentProcessor.GetSize()}");
+                            if (f.Size == _attachmentProcessor.GetSize())
                             {
                                 result.Add(InvestigationFilterTag.AttachmentSize);
                             }
@@ -227,15 +227,15 @@ namespace PhishingReporter.Modules.Search.Attachment
                         }
 
                         var attachment = attachmentList[i];
-                        _attachmentProcess.SetAttachment(attachment);
+                        _attachmentProcessor.SetAttachment(attachment);
                         try
                         {
                             // Hashes from the processor are compared against the upper-cased
                             // filter, so the filter may be given in either case. Equals is
                             // case-sensitive, though, so a lower-case digest from GetMd5 would
                             // never match.
-                            Logger.LogDebug($"Attachment-Md5 | Subject : | {Mail.Subject} | Filter : | {f.Md5.ToUpper()} Real : | {_attachmentProcess.GetMd5()} | Match : {_attachmentProcess.GetMd5().Equals(f.Md5.ToUpper())}");
-                            if (_attachmentProcess.GetMd5().Equals(f.Md5.ToUpper()))
+                            Logger.LogDebug($"Attachment-Md5 | Subject : | {Mail.Subject} | Filter : | {f.Md5.ToUpper()} Real : | {_attachmentProcessor.GetMd5()} | Match : {_attachmentProcessor.GetMd5().Equals(f.Md5.ToUpper())}");
+                            if (_attachmentProcessor.GetMd5().Equals(f.Md5.ToUpper()))
                             {
                                 result.Add(InvestigationFilterTag.AttachmentMd5);
                             }
@@ -281,13 +281,13 @@ namespace PhishingReporter.Modules.Search.Attachment
                         }
 
                         var attachment = attachmentList[i];
-                        _attachmentProcess.SetAttachment(attachment);
+                        _attachmentProcessor.SetAttachment(attachment);
                         try
                         {
                             // Same rule as MD5: the filter digest is upper-cased before an exact,
                             // case-sensitive comparison.
-                            Logger.LogDebug($"Attachment-Sha512 | Subject : | {Mail.Subject} | Filter : | {f.Sha512.ToUpper()} Real : | {_attachmentProcess.GetSha512()} | Match : {_attachmentProcess.GetSha512().Equals(f.Sha512.ToUpper())}");
-                            if (_attachmentProcess.GetSha512().Equals(f.Sha512.ToUpper()))
+                            Logger.LogDebug($"Attachment-Sha512 | Subject : | {Mail.Subject} | Filter : | {f.Sha512.ToUpper()} Real : | {_attachmentProcessor.GetSha512()} | Match : {_attachmentProcessor.GetSha512().Equals(f.Sha512.ToUpper())}");
+                            if (_attachmentProcessor.GetSha512().Equals(f.Sha512.ToUpper()))
                             {
                                 result.Add(InvestigationFilterTag.AttachmentSha512);
                             }

@@ -71,7 +71,7 @@ namespace PhishingReporter.Modules.Search.Body
 
             foreach (var filter in Filters)
             {
-                if (IsFindUrl(Mail.Body, filter.Url))
+                if (ContainsUrl(Mail.Body, filter.Url))
                 {
                     result.Add(InvestigationFilterTag.BodyUrl);
                 }
@@ -81,20 +81,20 @@ namespace PhishingReporter.Modules.Search.Body
         }
 
         /// <summary>
-        /// Matches when the trimmed keyword occurs in the raw content or, after HTML-decoding both,
+        /// Matches when the trimmed URL occurs in the raw content or, after HTML-decoding both,
         /// in the decoded content, so "&amp;amp;" in a filter can match "&amp;" in the body.
         /// Comparison uses the current culture, ignoring case.
         /// </summary>
-        private static bool IsFindUrl(string content, string keyword)
+        private static bool ContainsUrl(string content, string url)
         {
-            if (string.IsNullOrWhiteSpace(keyword) || content == null)
+            if (string.IsNullOrWhiteSpace(url) || content == null)
             {
                 return false;
             }
 
             try
             {
-                if (content.IndexOf(keyword.Trim(), StringComparison.CurrentCultureIgnoreCase) > -1 || HttpUtility.HtmlDecode(content).IndexOf(HttpUtility.HtmlDecode(keyword.Trim()), StringComparison.CurrentCultureIgnoreCase) > -1)
+                if (content.IndexOf(url.Trim(), StringComparison.CurrentCultureIgnoreCase) > -1 || HttpUtility.HtmlDecode(content).IndexOf(HttpUtility.HtmlDecode(url.Trim()), StringComparison.CurrentCultureIgnoreCase) > -1)
                 {
                     return true;
                 }
@@ -136,7 +136,7 @@ namespace PhishingReporter.Modules.Search.Body
                 {
                     Logger.LogDebug("Body-Keyword | Subject : | " + Mail.Subject + " | Filter : | " + filter.Keyword.Trim() + " Real : | <Mail Body Omitted> | Match : " + (Mail.Body.IndexOf(filter.Keyword.Trim(), StringComparison.CurrentCultureIgnoreCase) > -1));
                     // Matches on either the raw body or the HTML-decoded body, the same way as
-                    // IsFindUrl.
+                    // ContainsUrl.
                     if (Mail.Body.IndexOf(filter.Keyword.Trim(), StringComparison.CurrentCultureIgnoreCase) > -1 || HttpUtility.HtmlDecode(Mail.Body).IndexOf(HttpUtility.HtmlDecode(filter.Keyword.Trim()), StringComparison.CurrentCultureIgnoreCase) > -1)
                     {
                         result.Add(InvestigationFilterTag.BodyKeyword);

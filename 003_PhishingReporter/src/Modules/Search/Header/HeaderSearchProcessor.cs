@@ -337,10 +337,10 @@ namespace PhishingReporter.Modules.Search.Header
 
             foreach (var filter in Filters)
             {
-                IEnumerable<string> headerCcs = GetMailHeaderElementListByType(Mail, InvestigationFilterTag.HeaderBcc);
-                foreach (var headerCc in headerCcs)
+                IEnumerable<string> headerBccs = GetMailHeaderElementListByType(Mail, InvestigationFilterTag.HeaderBcc);
+                foreach (var headerBcc in headerBccs)
                 {
-                    if (string.Equals(headerCc, filter.Bcc, StringComparison.InvariantCultureIgnoreCase))
+                    if (string.Equals(headerBcc, filter.Bcc, StringComparison.InvariantCultureIgnoreCase))
                     {
                         result.Add(InvestigationFilterTag.HeaderBcc);
                     }
@@ -448,32 +448,32 @@ namespace PhishingReporter.Modules.Search.Header
 
                 foreach (string item in items)
                 {
-                    string temp = "";
+                    string address = "";
 
                     // Only the first bracketed span of an item is used; characters after the first
                     // '>' are ignored.
                     if (item.Contains('<') && item.Contains('>'))
                     {
-                        bool isStart = false;
+                        bool isInsideBrackets = false;
 
                         foreach (var character in item)
                         {
                             if (character == '<')
                             {
-                                isStart = true;
+                                isInsideBrackets = true;
                                 continue;
                             }
 
                             if (character == '>')
                             {
-                                temp = SanitizeContent(temp);
-                                output.Add(temp.Trim());
+                                address = SanitizeContent(address);
+                                output.Add(address.Trim());
                                 break;
                             }
 
-                            if (isStart)
+                            if (isInsideBrackets)
                             {
-                                temp += character;
+                                address += character;
                             }
                         }
                     }

@@ -10,7 +10,7 @@ namespace PhishingReporter.Services.Investigation.Models
     /// </summary>
     public class MailSearchResult
     {
-        public List<InvestigationFilterTag> InvestigationFilterTaglist { get; set; }
+        public List<InvestigationFilterTag> InvestigationFilterTagList { get; set; }
 
         /// <summary>
         /// Keeps the item opened from the downloaded archive file referenced while the message is
