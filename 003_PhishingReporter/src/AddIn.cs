@@ -34,8 +34,7 @@ namespace PhishingReporter
             pingTimer.Interval = 1000 * 60;
             pingTimer.Enabled = true;
 
-            Thread setAddInDiagnosticStatusValue = new Thread(SetAddInDiagnosticStatusValue);
-            setAddInDiagnosticStatusValue.Start();
+            new Thread(SetAddInDiagnosticStatusValue).Start();
 
             _isInitialized = true;
         }
@@ -55,8 +54,7 @@ namespace PhishingReporter
                     _isFirstHeartbeat = false;
                 }
             }
-            Heartbeat h = new Heartbeat();
-            h.Send();
+            new Heartbeat().Send();
         }
 
         private static void SetAddInDiagnosticStatusValue()

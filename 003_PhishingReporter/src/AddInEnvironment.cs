@@ -55,7 +55,7 @@ namespace PhishingReporter
 			//Code required to get development level version from app.config
 			var configuration = GetConfiguration();
 			AddInVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-			AddInDevelopmentVersion = (string)configuration.AppSettings.Settings["AddInDevelopmentVersion"].Value;
+			AddInDevelopmentVersion = configuration.AppSettings.Settings["AddInDevelopmentVersion"].Value;
 
 			OsVersion = Helper.OsHelper.GetOsEdition();
 			OutlookVersion = GetOutlookVersion();
@@ -99,8 +99,7 @@ namespace PhishingReporter
 					return string.Empty;
 				}
 
-				var versionObj = System.Diagnostics.FileVersionInfo.GetVersionInfo(path);
-				return versionObj.FileVersion;
+				return System.Diagnostics.FileVersionInfo.GetVersionInfo(path).FileVersion;
 			}
 			catch (System.Exception ex)
 			{
@@ -116,9 +115,8 @@ namespace PhishingReporter
 		/// <returns>The environment path.</returns>
 		private static string GetEnvironmentPath()
 		{
-			var path = System.IO.Path.Combine(
+			return System.IO.Path.Combine(
 				System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData));
-			return path;
 		}
 	}
 }

@@ -12,21 +12,20 @@ namespace PhishingReporter
         /// </summary>
         public static bool IsExists()
         {
-            string path = GetPath();
-            return File.Exists(path);
+            return File.Exists(GetPath());
         }
 
         public static string GetPath()
         {
             // CodeBase is a URI, so it is converted to a local path first. Location is not used
             // here, so any shadow-copy folder is not returned.
-            string _location = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
-            if (!Directory.Exists(_location))
+            string directory = Path.GetDirectoryName(new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath);
+            if (!Directory.Exists(directory))
             {
                 return string.Empty;
             }
 
-            return Path.Combine(_location, "App.config");
+            return Path.Combine(directory, "App.config");
         }
     }
 }

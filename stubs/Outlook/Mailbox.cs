@@ -75,7 +75,7 @@ namespace Outlook
 
 		public object OpenItem(string file)
 		{
-			return Path.GetExtension(file).ToLowerInvariant() == ".vcf" ? (object)new ContactItem(file) : new MailItem(this, file);
+			return Path.GetExtension(file).ToLowerInvariant() == ".vcf" ? new ContactItem(file) : new MailItem(this, file);
 		}
 
 		public Account AccountOf(string path)
@@ -337,7 +337,7 @@ namespace Outlook
 			}
 		}
 
-		public Ol.PropertyAccessor PropertyAccessor => new PropertyAccessor(tag => tag == "0FF40003" ? (object)AccessBits : null);
+		public Ol.PropertyAccessor PropertyAccessor => new PropertyAccessor(tag => tag == "0FF40003" ? AccessBits : null);
 
 		public bool Contains(string path)
 		{

@@ -16,14 +16,12 @@ namespace PhishingReporter.Ui
     {
         public static MessageBoxResult ShowYesNo(string message)
         {
-            var messageBoxResult = CustomMessageBox.ShowYesNo(message, AppSettings.MsgBoxTitle, AppSettings.MsgBoxBtnYesText, AppSettings.MsgBoxBtnNoText, MessageBoxImage.Question);
-            return messageBoxResult;
+            return CustomMessageBox.ShowYesNo(message, AppSettings.MsgBoxTitle, AppSettings.MsgBoxBtnYesText, AppSettings.MsgBoxBtnNoText, MessageBoxImage.Question);
         }
 
         public static MessageBoxResult ShowYesNoCancel(string message)
         {
-            var messageBoxResult = CustomMessageBox.ShowYesNoCancel(message, AppSettings.MsgBoxTitle, AppSettings.MsgBoxBtnYesText, AppSettings.MsgBoxBtnNoText, AppSettings.MsgBoxBtnCancelText, MessageBoxImage.Question);
-            return messageBoxResult;
+            return CustomMessageBox.ShowYesNoCancel(message, AppSettings.MsgBoxTitle, AppSettings.MsgBoxBtnYesText, AppSettings.MsgBoxBtnNoText, AppSettings.MsgBoxBtnCancelText, MessageBoxImage.Question);
         }
 
         public static void ShowOk(string message)

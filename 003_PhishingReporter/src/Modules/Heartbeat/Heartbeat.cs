@@ -137,7 +137,7 @@ namespace PhishingReporter.Modules.Heartbeat
             }
             finally
             {
-                ComHelper.ReleaseComObjects(new object[] { accounts, nameSpace });
+                ComHelper.ReleaseComObjects(accounts, nameSpace);
             }
         }
 
