@@ -33,7 +33,7 @@ namespace CyviNix.Tests
             ProgramFiles = Path.Combine(Root, "pf");
             Install = Path.Combine(Root, "install");
             Services = Path.Combine(Root, "services");
-            foreach (var file in Directory.GetFiles(Built("002_CyviNix/src")))
+            foreach (var file in Directory.GetFiles(Built("CyviNix/src")))
                 Copy(file, Path.Combine(Install, Path.GetFileName(file)));
             Copy(Path.Combine(Install, "PhishingReporter.dll"), AddInDll);
             Directory.CreateDirectory(Events);

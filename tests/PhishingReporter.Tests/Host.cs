@@ -104,7 +104,7 @@ namespace PhishingReporter.Tests
 		public static void Configure(params string[] overrides)
 		{
 			var path = ConfigurationFile.GetPath();
-			var doc = XDocument.Load(Path.Combine(FindUp("003_PhishingReporter"), "003_PhishingReporter", "src", "App.config"));
+			var doc = XDocument.Load(Path.Combine(FindUp("PhishingReporter"), "PhishingReporter", "src", "App.config"));
 			var values = new[] { "ApiUrl", ApiUrl, "EnterpriseVaultUrl", ApiUrl.Replace("/api", ""), "AddInName", "Report Phish (test)", "BrandName", "Acme (test)",
 				"TempPath", Temp, "TempFilePath", Temp, "IsConfirmationBeforeAnalysis", "false", "IsSendInformationEmail", "false",
 				"MaxLogFileSize", "3", "MaxLogArchiveFileCount", "4" }.Concat(overrides).ToArray();
