@@ -43,11 +43,11 @@ namespace CyviNix.Tests
         public void BootTimeIsTheFirstBootLineFromTheAddInInTheNewestOutlookEvent45()
         {
             var folder = Folder();
-            Assert.Equal(Tuple.Create("", ""), AddInTimeInformationOperation.GetAddInBootTimeAndOutlookStartupTime());
+            Assert.Equal(Tuple.Create("", ""), AddInTimeInformationOperation.GetOutlookStartupTimeAndAddInBootTime());
             Machine.Event(folder, "Outlook", 45, 5, Texts.Loaded("12"));
             var newest = Machine.Event(folder, "Outlook", 45, 2, "Name: Other\nProgID: Other.Addin\nBoot Time (Milliseconds): 5\n\n" + Texts.Loaded("78"));
 
-            Assert.Equal(Tuple.Create(newest.ToLocalTime().ToString(), "78"), AddInTimeInformationOperation.GetAddInBootTimeAndOutlookStartupTime());
+            Assert.Equal(Tuple.Create(newest.ToLocalTime().ToString(), "78"), AddInTimeInformationOperation.GetOutlookStartupTimeAndAddInBootTime());
             Directory.Delete(folder, true);
         }
     }

@@ -37,7 +37,7 @@ namespace CyviNix.SystemInformation
             }
 
             result.OutlookArchitecture = GetOutlookArchitecture(result.OutlookVersion);
-            var startupTimes = AddInTimeInformationOperation.GetAddInBootTimeAndOutlookStartupTime();
+            var startupTimes = AddInTimeInformationOperation.GetOutlookStartupTimeAndAddInBootTime();
             result.OutlookLastStartupTime = startupTimes.Item1;
             result.BootTime = startupTimes.Item2;
 

@@ -9,7 +9,7 @@ namespace CyviNix.SystemInformation
     /// </summary>
     public class AddInTimeInformationOperation
     {
-        public static Tuple<string, string> GetAddInBootTimeAndOutlookStartupTime()
+        public static Tuple<string, string> GetOutlookStartupTimeAndAddInBootTime()
         {
             // Only events from the last 96 hours (four days) count. An older startup gives two
             // empty strings.
